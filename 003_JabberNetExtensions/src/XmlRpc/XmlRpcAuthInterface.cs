@@ -1,0 +1,11 @@
+using System;
+namespace JabberNetExtensions.XmlRpc
+{
+    public interface XmlRpcAuthInterface<AuthType>
+        where AuthType : XmlRpcAuthToken
+    {  
+        void setToken(AuthType token);
+        
+        Type getAuthType();
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+using System.Collections;
+
+namespace Cyteren.WinClient.Client
+{
+    public class ProceedingEventArgs : EventArgs
+    {
+        private IDictionary<String, Object> _param;
+        public IDictionary<String, Object> Param
+        {
+            get { return _param; }
+            set { _param = value; }
+        }
+
+        public ProceedingEventArgs(IDictionary<String, Object> param)
+        {
+            this._param = param;
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using log4net;
+
+namespace Cyteren.WinClient.StateMashine.States
+{
+    internal class ErrorState : IState
+    {
+        public static ILog log = LogManager.GetLogger(typeof(ErrorState));
+
+        public ErrorState(Context context, Errors error)
+        {
+            if (error == Errors.None)
+            {
+                // None is replaced so OnError always receives a concrete error; a caller passing
+                // None still gets Unknown reported.
+                error = Errors.Unknown;
+            }
+
+            var text = string.Format("current State {0}", Current.ToString());
+            log.Info(text);
+
+            context.OnError(error);
+            if (context.AutoReconnect && !context.FirstStart)
+            {
+                // DisconnectState is set before ReconnectState, so reconnect always starts from a
+                // disconnected state.
+                context.State = new DisconnectState(context);
+                context.State = new ReconnectState(context);
+            }
+            else
+            {
+                context.State = new DisconnectState(context);
+            }
+        }
+
+        public ClientState Current
+        {
+            get { return ClientState.Error; }
+        }
+    }
+}
