@@ -291,7 +291,7 @@ namespace Cyteren4SFDCBridge
                 IpcChannel channel = new IpcChannel(ipcProperties, clientProvider, serverProvider);
                 // A failure here, for example a channel name already registered, is caught below
                 // and turns into a null result, which makes Connect return false.
-                ChannelServices.RegisterChannel(channel, true);
+                ChannelServices.RegisterChannel(channel, false);
 
                 return channel;
             }

@@ -273,7 +273,7 @@ namespace RaldaTix
                 properties["typeFilterLevel"] = TypeFilterLevel.Full;
 
                 IpcChannel iChannel = new IpcChannel(properties, cProvider, sProvider);
-                ChannelServices.RegisterChannel(iChannel, true);
+                ChannelServices.RegisterChannel(iChannel, false);
                 UciServer server = (UciServer)Activator.GetObject(typeof(UciServer),
                     UciServerConstants.IpcUrlForClient);
 

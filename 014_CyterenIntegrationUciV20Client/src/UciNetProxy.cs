@@ -382,7 +382,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 
 				IpcChannel newIpcChannel = new IpcChannel( properties, clientProvider, serverProvider );
 
-				ChannelServices.RegisterChannel( newIpcChannel, true );
+				ChannelServices.RegisterChannel( newIpcChannel, false );
 
 				// The field is set only after registration succeeds, so a failure leaves it null
 				// and the next attempt starts over.

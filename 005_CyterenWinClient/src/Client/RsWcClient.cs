@@ -38,7 +38,7 @@ namespace Cyteren.WinClient.Client
                 properties["secure"] = true;
                 properties["authorizedGroup"] = account.Value;
                 channel = new IpcChannel(properties, clientChannelSinkProvider, serverChannelSinkProvider);
-                ChannelServices.RegisterChannel(channel, true);
+                ChannelServices.RegisterChannel(channel, false);
             }
             catch (Exception ex)
             {

@@ -212,7 +212,7 @@ namespace Cyteren.WinClient.Client
                 // Only the current user may connect to this channel.
                 props["authorizedGroup"] = identity.Name;
                 IpcChannel newChannel = new IpcChannel(props, clientProvider, serverProvider);
-                ChannelServices.RegisterChannel(newChannel, true);
+                ChannelServices.RegisterChannel(newChannel, false);
                 return newChannel;
             }
             catch (Exception ex)

@@ -155,7 +155,7 @@ namespace Cyteren.WinClient.Client
                 channelProperties["authorizedGroup"] = ntaccount.Value;
                 channelProperties["exclusiveAddressUse"] = false;
                 IpcChannel channel = new IpcChannel(channelProperties, provider, serverProvider);
-                ChannelServices.RegisterChannel(channel, true);
+                ChannelServices.RegisterChannel(channel, false);
                 log.Info("ClientChannel registered");
                 return channel;
             }
@@ -182,7 +182,7 @@ namespace Cyteren.WinClient.Client
                 channelProperties["authorizedGroup"] = ntaccount.Value;
                 channelProperties["exclusiveAddressUse"] = false;
                 IpcChannel channel = new IpcChannel(channelProperties, provider, serverProvider);
-                ChannelServices.RegisterChannel(channel, true);
+                ChannelServices.RegisterChannel(channel, false);
                 log.Info("ServerChannel registered");
                 return channel;
             }
