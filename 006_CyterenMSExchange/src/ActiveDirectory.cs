@@ -22,13 +22,13 @@ namespace Cyteren.MS.Exchange
 
         //$ - I added 'Public Folders' category. Of course this MUST also be included in the WebDAV query.
 
-        private const string galQuery = "(| " +
+        private const string galQuery = "(|" +
                                         "(&(objectCategory=person)(objectClass=user)(!(homeMDB=*))(!(msExchHomeServerName=*)))" + // User
                                         "(&(objectCategory=person)(objectClass=user)(|(homeMDB=*)(msExchHomeServerName=*)))" + // Mailbox
                                         "(&(objectCategory=person)(objectClass=contact))" + // Contact
                                         "(objectCategory=group)" + // Distribution Group
                                         "(objectCategory=publicFolder)" + // Public Folders
-                                        "(objectCategory=msExchDynamicDistributionList) " + // DynamicDistrbutionList
+                                        "(objectCategory=msExchDynamicDistributionList)" + // DynamicDistrbutionList
                                         ")";
 
         private static readonly ILog log = LogManager.GetLogger(typeof(ActiveDirectory));
@@ -115,10 +115,11 @@ namespace Cyteren.MS.Exchange
 
                         if (property.Key == "objectguid")
                         {
-                            // objectGUID comes back as a 16-byte array; the Guid(byte[])
-                            // constructor turns it into the usual hyphenated string used as the
-                            // dictionary key.
-                            guid = new Guid(rpc[property.Key][0] as byte[]).ToString();
+                            // objectGUID comes back as a 16-byte array (Mono hands it back as a
+                            // string instead); either way it becomes the usual hyphenated string
+                            // used as the dictionary key.
+                            byte[] guidBytes = rpc[property.Key][0] as byte[];
+                            guid = (guidBytes != null ? new Guid(guidBytes) : new Guid(rpc[property.Key][0].ToString())).ToString();
                             c.AddProperty(property.Value, guid);
                         }
                         else
