@@ -3,7 +3,7 @@ using System.Management;
 using System.Security.Principal;
 using log4net;
 using JabberNetExtensions;
-using JabberNetExtensions.XmppConnection;
+using ServerSecurity = JabberNetExtensions.XmppConnection.ServerSecurity;
 using Cyteren.WinClient.Forms;
 
 namespace Cyteren.WinClient.Settings
@@ -100,10 +100,10 @@ namespace Cyteren.WinClient.Settings
             if (enc == "None")
             {
                 log.Info("Security set to None");
-                return ServerSecurity.None;
+                return ServerSecurity.NONE;
             }
             log.Info("Security set to SSL");
-            return ServerSecurity.UseSSL;
+            return ServerSecurity.SSL;
         }
 
         private static string GetMac()

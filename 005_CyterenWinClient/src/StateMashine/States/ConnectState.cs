@@ -129,6 +129,14 @@ namespace Cyteren.WinClient.StateMashine.States
                 return Errors.LogginPassword;
             }
 
+            if (!context.XmppConnection.Authenticated)
+            {
+                // Connect returns without an exception when the server cannot be reached or
+                // does not answer in time.
+                log.Info("Xmpp Connection not Established");
+                return Errors.Network;
+            }
+
             context.XmppConnection.Server = ((XmppStream) context.XmppConnection.Connection).Server;
 
             log.Info("Received Connection Server Data from Network Host");

@@ -8,10 +8,10 @@ namespace Cyteren.WinClient.StateMashine.States
 
         public ErrorState(Context context, Errors error)
         {
-            if (error == Errors.None)
+            if (error == Errors.None || error == Errors.NotSet)
             {
-                // None is replaced so OnError always receives a concrete error; a caller passing
-                // None still gets Unknown reported.
+                // None and NotSet are replaced so OnError always receives a concrete error; a
+                // caller passing either still gets Unknown reported.
                 error = Errors.Unknown;
             }
 
