@@ -274,8 +274,7 @@ namespace Cyteren4SFDCBridge
                 // Requires the WindowsPrincipal policy set in the constructor.
                 IPrincipal windowsPrincipal = Thread.CurrentPrincipal;
                 WindowsIdentity windowsIdentity = (WindowsIdentity)windowsPrincipal.Identity;
-                SecurityIdentifier sid = windowsIdentity.User;
-                NTAccount user = (NTAccount)sid.Translate(typeof(NTAccount));
+                NTAccount user = new NTAccount(windowsIdentity.Name);
 
                 IDictionary ipcProperties = new Hashtable();
                 ipcProperties["name"] = UciServerConstants.ChannelGuidToClient;

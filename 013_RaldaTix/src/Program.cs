@@ -74,7 +74,7 @@ namespace RaldaTix
 
                 argVal = GetArg("/JOBID=", arg);
 
-                argVal = GetArg("/FOLDER=", arg.ToUpper());
+                argVal = GetArg("/FOLDER=", arg);
                 if (argVal != null)
                 {
                     folder = argVal;
