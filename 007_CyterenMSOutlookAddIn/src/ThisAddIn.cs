@@ -93,6 +93,22 @@ namespace Cyteren.MS.Outlook.AddIn
                     }
                     catch { }
                 }
+                if (CyterenJInspectorCallButton != null)
+                {
+                    try
+                    {
+                        CyterenJInspectorCallButton.Enabled = false;
+                    }
+                    catch { }
+                }
+                if (CyterenJInspectorHangUpButton != null)
+                {
+                    try
+                    {
+                        CyterenJInspectorHangUpButton.Enabled = false;
+                    }
+                    catch { }
+                }
                 if (CyterenHangUpButton != null)
                 {
                     try
@@ -540,7 +556,7 @@ namespace Cyteren.MS.Outlook.AddIn
 
 
         /// <summary>
-        /// After a number is typed, looks up its contact and rewrites the text as "name [company]:
+        /// After a number is typed, looks up its contact and rewrites the text as "number type [name]:
         /// number", storing the contact id in Tag. The number is the part after the first ':', or
         /// the whole text when there is none (IndexOf returns -1, so Substring starts at 0).
         /// </summary>
@@ -553,11 +569,10 @@ namespace Cyteren.MS.Outlook.AddIn
                 ConfigSettings userSettings = ConfigSettings.CurrentSettings;
                 number = Helpers.FormatNumber(number, userSettings);
 
-                // The whole text is passed to the lookup here, not only the extracted number.
-                System.Collections.Hashtable foundContact = Helpers.FindContactByTel(CyterenJInspectorDropDownList.Text, userSettings);
+                System.Collections.Hashtable foundContact = Helpers.FindContactByTel(number, userSettings);
                 if (foundContact != null)
                 {
-                    CyterenJInspectorDropDownList.Text = foundContact["FullName"] + " " + "[" + foundContact["CompanyName"] + "]" + ": " + number;
+                    CyterenJInspectorDropDownList.Text = foundContact["NumberName"] + " " + "[" + foundContact["FullName"] + "]" + ": " + number;
                     CyterenJInspectorDropDownList.Tag = foundContact["EntryID"].ToString();
                 }
                 else
@@ -625,10 +640,10 @@ namespace Cyteren.MS.Outlook.AddIn
                 ConfigSettings userSettings = ConfigSettings.CurrentSettings;
                 number = Helpers.FormatNumber(number, userSettings);
 
-                System.Collections.Hashtable foundContact = Helpers.FindContactByTel(CyterenInspectorDropDownList.Text, userSettings);
+                System.Collections.Hashtable foundContact = Helpers.FindContactByTel(number, userSettings);
                 if (foundContact != null)
                 {
-                    CyterenInspectorDropDownList.Text = foundContact["FullName"] + " " + "[" + foundContact["CompanyName"] + "]" + ": " + number;
+                    CyterenInspectorDropDownList.Text = foundContact["NumberName"] + " " + "[" + foundContact["FullName"] + "]" + ": " + number;
                     CyterenInspectorDropDownList.Tag = foundContact["EntryID"].ToString();
                 }
                 else

@@ -253,7 +253,7 @@ namespace Cyteren.MS.Outlook.AddIn
             // number can be redialed.
             if (String.IsNullOrEmpty(callId))
             {
-                MessageBox.Show(Properties.Resources.CallFailed, "CYTEREN MS Outlook Connector", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(string.Format(Properties.Resources.CallFailed, number), "CYTEREN MS Outlook Connector", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 IsCallPlacing = false;
                 callId = new Guid().ToString();
             }
@@ -392,7 +392,7 @@ namespace Cyteren.MS.Outlook.AddIn
                 System.Collections.Hashtable foundContact = Helpers.FindContactByTel(number, userSettings);
                 if (foundContact != null)
                 {
-                    CyterenDropDownList.Text = foundContact["FullName"] + " " + "[" + foundContact["NumberName"] + "]" + ": " + number;
+                    CyterenDropDownList.Text = foundContact["NumberName"] + " " + "[" + foundContact["FullName"] + "]" + ": " + number;
                     CyterenDropDownList.Tag = foundContact["EntryID"].ToString();
                 }
                 else
