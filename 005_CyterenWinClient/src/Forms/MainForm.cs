@@ -662,28 +662,48 @@ namespace Cyteren.WinClient.Forms
         /// <summary>
         /// Each balloon kind has its own switch. Errors follow MainSettings.ShowNotifications,
         /// calls follow CallNotification, faxes follow FaxNotification. Authentication failures are
-        /// always shown.
+        /// always shown. Balloons are shown on the UI thread, as Mono's NotifyIcon needs.
         /// </summary>
         private void ShowBalloonTipError(int timeout, string title, string text, ToolTipIcon icon)
         {
+            if (InvokeRequired)
+            {
+                Invoke((MethodInvoker)delegate { ShowBalloonTipError(timeout, title, text, icon); });
+                return;
+            }
             if (m_AppSettings.MainSettings.ShowNotifications)
                 trayIcon.ShowBalloonTip(timeout, title, text, icon);
         }
 
         private void ShowBalloonTipCall(int timeout, string title, string text, ToolTipIcon icon)
         {
+            if (InvokeRequired)
+            {
+                Invoke((MethodInvoker)delegate { ShowBalloonTipCall(timeout, title, text, icon); });
+                return;
+            }
             if (m_AppSettings.UsrSettings.CallNotification)
                 trayIcon.ShowBalloonTip(timeout, title, text, icon);
         }
 
         private void ShowBalloonTipFax(int timeout, string title, string text, ToolTipIcon icon)
         {
+            if (InvokeRequired)
+            {
+                Invoke((MethodInvoker)delegate { ShowBalloonTipFax(timeout, title, text, icon); });
+                return;
+            }
             if (m_AppSettings.UsrSettings.FaxNotification)
                 trayIcon.ShowBalloonTip(timeout, title, text, icon);
         }
 
         private void ShowBalloonTipAuth(int timeout, string title, string text, ToolTipIcon icon)
         {
+            if (InvokeRequired)
+            {
+                Invoke((MethodInvoker)delegate { ShowBalloonTipAuth(timeout, title, text, icon); });
+                return;
+            }
             trayIcon.ShowBalloonTip(timeout, title, text, icon);
         }
 
@@ -840,11 +860,16 @@ namespace Cyteren.WinClient.Forms
         /// <summary>
         /// Connected and NotConnected are the only states that update m_Connected, the menu items,
         /// the tray text and the tray icon. Connecting leaves everything as it is, and
-        /// ConnectToServer sets the connecting tooltip itself. Menu changes are marshalled to the
-        /// UI thread; the tray text and icon are set on the calling thread.
+        /// ConnectToServer sets the connecting tooltip itself. All of it runs on the UI thread,
+        /// since Mono's NotifyIcon breaks when its icon is set from another thread.
         /// </summary>
         private void SetAppIcon(AppIcon newIcon)
         {
+            if (InvokeRequired)
+            {
+                Invoke((MethodInvoker)delegate { SetAppIcon(newIcon); });
+                return;
+            }
             switch (newIcon)
             {
                 case AppIcon.Connected:

@@ -14,10 +14,10 @@ namespace Cyteren.WinClient.StateMashine.States
 
         public ConnectedState(Context context)
         {
-            log.Info("current State " + Current);
             context.Authenticated = true;
             context.FirstStart = false;
             context.OnConnected();
+            log.Info("current State " + Current);
             if (SessionSettings.ConnectTapi)
             {
                 RsWcClient.Init();
