@@ -505,12 +505,12 @@ namespace torvaNex.MSCRM.CTI
             {
                 thisTorvaNexCtiCall.Missed = false;
                 thisTorvaNexCtiCall.CallsCrmGuid = MsCrmControl.CreateTelephoneActivity(thisTorvaNexCtiCall.CallingCrmRecord[CallerIndex].CallerCrmGuid, thisTorvaNexCtiCall.CallingCrmRecord[CallerIndex].CallerCrmName, thisTorvaNexCtiCall.CallingCrmRecord[CallerIndex].CallerCrmObjectTypeName, thisTorvaNexCtiCall.Incoming, getPhonecallSubject(thisTorvaNexCtiCall.CallingCrmRecord[CallerIndex].CallerCrmName), thisTorvaNexCtiCall.TelephoneNumber);
-                System.Diagnostics.Process.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
+                linkOpener.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
             }
             else
             {
                 createCRMActivity();
-                System.Diagnostics.Process.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
+                linkOpener.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
             }
 
         }
@@ -536,7 +536,7 @@ namespace torvaNex.MSCRM.CTI
             // Cleared after createCRMActivity, so the activity just created may still carry the
             // missed prefix. Later subjects will not.
             thisTorvaNexCtiCall.Missed = false;
-            System.Diagnostics.Process.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
+            linkOpener.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
         }
 
         /// <summary>
@@ -656,7 +656,7 @@ namespace torvaNex.MSCRM.CTI
                 createCRMActivity();
                 if (thisTorvaNexCtiCall.CallsCrmGuid != new Guid())
                 {
-                    System.Diagnostics.Process.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
+                    linkOpener.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
                 }
             }
         }
@@ -683,7 +683,7 @@ namespace torvaNex.MSCRM.CTI
                 {
                     if (thisTorvaNexCtiCall.CallsCrmGuid != new Guid())
                     {
-                        System.Diagnostics.Process.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
+                        linkOpener.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
                     }
                 }
             }
@@ -698,7 +698,7 @@ namespace torvaNex.MSCRM.CTI
 
             // The update itself runs right after this in disconnectedCallAction, when
             // tmpUpdateActivity is checked.
-            if (AutoUpdateActivityIncomingTaken)
+            if (AutoUpdateActivityIncomingTaken && thisTorvaNexCtiCall.Incoming)
             {
                 tmpUpdateActivity = true;
             }
@@ -721,7 +721,7 @@ namespace torvaNex.MSCRM.CTI
                 {
                     if (thisTorvaNexCtiCall.CallsCrmGuid != new Guid())
                     {
-                        System.Diagnostics.Process.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
+                        linkOpener.Start(getLinkCrmURL(thisTorvaNexCtiCall.CallsCrmGuid, "phonecall"));
                     }
                 }
             }

@@ -191,7 +191,7 @@ namespace torvaNex.MSCRM.CTI
             // hands the URL to its registered handler.
             if (((thisListBoxItem)this.lstCaller.Items[this.lstCaller.SelectedIndex]).linkurl != null
                 && ((thisListBoxItem)this.lstCaller.Items[this.lstCaller.SelectedIndex]).linkurl != "")
-                System.Diagnostics.Process.Start(((thisListBoxItem)this.lstCaller.Items[this.lstCaller.SelectedIndex]).linkurl);
+                linkOpener.Start(((thisListBoxItem)this.lstCaller.Items[this.lstCaller.SelectedIndex]).linkurl);
         }
 
         #endregion

@@ -232,7 +232,7 @@ namespace torvaNex.MSCRM.CTI
             // with its default handler.
             if ( _linkUrl != "" && _linkUrl != null )
             {
-                Process.Start(_linkUrl);
+                linkOpener.Start(_linkUrl);
             }
         }
 
@@ -240,7 +240,7 @@ namespace torvaNex.MSCRM.CTI
         {
             if ( _linkUrl != "" && _linkUrl != null )
             {
-                Process.Start(_linkUrl);
+                linkOpener.Start(_linkUrl);
             }
         }
 

@@ -65,7 +65,7 @@ namespace torvaNex.MSCRM.CTI
                             // Bytes are decoded as ASCII, so non-ASCII characters in a chunk come
                             // out as question marks before any XML parsing.
                             receivedString = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
-                            receivedString = receivedString.Replace("%20", " " );
+                            receivedString = Uri.UnescapeDataString(receivedString);
                             Console.WriteLine("Received: {0}", receivedString);
 
                             Int32 xmlStart = -1;
