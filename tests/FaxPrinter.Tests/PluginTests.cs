@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Xml.Linq;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FaxPrinter.Tests
 {
     public class PluginTests
@@ -76,6 +78,25 @@ namespace FaxPrinter.Tests
             Assert.Equal("1", RegValue(registry, def + @"\Destination", "ASCIIOutput"));
             Assert.Equal("A4", RegValue(registry, def + @"\Standard", "PSize"));
             Assert.Equal("1", RegValue(registry, def, "Locked"));
+        }
+
+        [Fact]
+        public void PrintedDocumentReachesTrayClientFax()
+        {
+            string registry;
+            string driver = NewDriver(out registry);
+            Run(Plugin, "/DEFAULT \"/PRINTER=CYTEREN FAX\"", registry);
+            string pdf = Path.Combine(Path.GetDirectoryName(driver), "doc.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4\n%%EOF\n");
+            File.WriteAllText(Path.ChangeExtension(pdf, ".txt"), "Fax to @@0123@@\r\n");
+
+            using (TrayClientProcess tray = new TrayClientProcess())
+            {
+                Run(driver, "print \"CYTEREN FAX\" \"" + pdf + "\" \"" + Path.ChangeExtension(pdf, ".txt") + "\"", registry);
+                string id = tray.Server.WaitForLine("^RESULT ucp.v20.server.communication.fax.sendFax ").Split(' ')[2];
+                tray.Server.WaitForLine("^CALL ucp.v20.server.communication.fax.sendFax 0123,");
+                tray.Server.WaitForLine("^FILE " + id + " .*\\.pdf " + new FileInfo(pdf).Length + "$");
+            }
         }
 
         static string GetArg(string key, string arg)
