@@ -207,6 +207,8 @@ namespace jabber.connection
                 }
                 lock (_writeLock)
                     _stream = new StanzaStream(this, tcp, inner);
+                if (_closing)
+                    return;
                 if (OnConnect != null)
                     OnConnect(this, _stream);
 
