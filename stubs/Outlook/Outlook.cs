@@ -32,7 +32,7 @@ namespace Microsoft.Office.Interop.Outlook
         private readonly Explorer explorer;
 
         /// <summary>Reads the contacts from contacts.txt beside this assembly.</summary>
-        public Application() : this(Path.Combine(Path.GetDirectoryName(typeof(Application).Assembly.Location), "contacts.txt")) { }
+        public Application() : this(Path.Combine(Path.GetDirectoryName(new Uri(typeof(Application).Assembly.CodeBase).LocalPath), "contacts.txt")) { }
 
         public Application(string contactsFile)
         {
