@@ -1,15 +1,33 @@
 using System;
+using System.Collections.Generic;
 using Cyteren.MS.Outlook.CallHandling;
 using Cyteren.MS.Outlook.CommonOutlook;
 using Cyteren.MS.Outlook.Config;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
+using Image = System.Drawing.Image;
 
 namespace Cyteren.MS.Outlook.AddIn
 {
     public partial class ThisAddIn
     {
         private System.Windows.Forms.Timer timedAutoUpdateContacts;
+        private Ribbon ribbon;
+        private readonly Dictionary<Inspector, OutlookInspector> outlookInspectorWindows = new Dictionary<Inspector, OutlookInspector>();
+
+        /// <summary>
+        /// Outlook 2007 asks for the ribbon of its inspectors here.
+        /// </summary>
+        protected override object RequestService(Guid serviceGuid)
+        {
+            if (serviceGuid == typeof(IRibbonExtensibility).GUID)
+            {
+                if (ribbon == null)
+                    ribbon = new Ribbon(this);
+                return ribbon;
+            }
+            return base.RequestService(serviceGuid);
+        }
 
         /// <summary>
         /// Outlook 2003: the CYTEREN command bar in the explorer, and in every contact and journal
@@ -52,6 +70,8 @@ namespace Cyteren.MS.Outlook.AddIn
             myNotifyIcon.PlaceCallFromHereHandler += myNotifyIcon_PlaceCallFromHereHandler;
             GeneralCallHandler.ServiceStateChanged += GeneralCallHandler_ServiceStateChanged;
             GeneralCallHandler.CallStateChanged += GeneralCallHandler_CallStateChanged;
+            GeneralCallHandler.ServiceStateChanged += delegate { SetInspectorStates(); };
+            GeneralCallHandler.CallStateChanged += delegate { SetInspectorStates(); };
             myUciOutlookClient = new UciOutlookClient(myNotifyIcon);
 
             RedialListTimer = new System.Windows.Forms.Timer();
@@ -69,6 +89,15 @@ namespace Cyteren.MS.Outlook.AddIn
 
         private void outlookInspectors_NewInspector(Inspector Inspector)
         {
+            if (Inspector.CurrentItem is ContactItem || Inspector.CurrentItem is JournalItem)
+            {
+                OutlookInspector outlookInspector = new OutlookInspector(Inspector);
+                outlookInspectorWindows[Inspector] = outlookInspector;
+                outlookInspector.Close += delegate { outlookInspectorWindows.Remove(Inspector); };
+                if (ribbon != null)
+                    outlookInspector.InvalidateControl += ribbon.Invalidate;
+                SetInspectorStates();
+            }
             if (Inspector.CurrentItem is ContactItem)
             {
                 InspectedContact = (ContactItem)Inspector.CurrentItem;
@@ -156,21 +185,7 @@ namespace Cyteren.MS.Outlook.AddIn
                     item.Style = MsoButtonStyle.msoButtonIconAndCaption;
                     item.Caption = Helpers.FormatRedialNumbers(new string[] { entry.Contactname }, new string[] { entry.Numbername }, new string[] { entry.Callednumber })[0];
                     item.Tag = entry.Contactid;
-                    switch (entry.CallStateEntry)
-                    {
-                        case RedailEntry.CallState.InboundOK:
-                            item.Picture = InboundOkImage;
-                            break;
-                        case RedailEntry.CallState.InboundMissed:
-                            item.Picture = InboundMissedImage;
-                            break;
-                        case RedailEntry.CallState.OutboundOK:
-                            item.Picture = OutboundOkImage;
-                            break;
-                        default:
-                            item.Picture = DialImageImage;
-                            break;
-                    }
+                    item.Picture = CallStateImage(entry.CallStateEntry);
                     item.Click += CyterenRedialListItem_Click;
                 }
                 if (redialButton.Controls.Count == 0)
@@ -184,6 +199,71 @@ namespace Cyteren.MS.Outlook.AddIn
             {
                 bReloadRedialButtons = false;
             }
+        }
+
+        internal Image CallStateImage(RedailEntry.CallState callState)
+        {
+            switch (callState)
+            {
+                case RedailEntry.CallState.InboundOK:
+                    return InboundOkImage;
+                case RedailEntry.CallState.InboundMissed:
+                    return InboundMissedImage;
+                case RedailEntry.CallState.OutboundOK:
+                    return OutboundOkImage;
+                default:
+                    return DialImageImage;
+            }
+        }
+
+        internal OutlookInspector GetOutlookInspector(Inspector inspector)
+        {
+            OutlookInspector outlookInspector;
+            return inspector != null && outlookInspectorWindows.TryGetValue(inspector, out outlookInspector) ? outlookInspector : null;
+        }
+
+        /// <summary>
+        /// The ribbon's buttons follow the service and call state as the command bars do, and its
+        /// recent-calls menu the redial list.
+        /// </summary>
+        private void SetInspectorStates()
+        {
+            bool connected = myNotifyIcon != null && myNotifyIcon.ServiceAvailable;
+            bool idle = myNotifyIcon == null || myNotifyIcon.MainCall == null || myNotifyIcon.MainCall.CallState == PhoneCall.CallStates.call_none || myNotifyIcon.MainCall.CallState == PhoneCall.CallStates.call_clearconnection;
+            foreach (OutlookInspector outlookInspector in outlookInspectorWindows.Values)
+            {
+                outlookInspector.AnrufenButtonEnabled = connected && idle;
+                outlookInspector.AuflegenButtonEnabled = connected && !idle;
+                outlookInspector.RuflisteButtonEnabled = connected && idle;
+                outlookInspector.ReloadRedialButtons();
+                outlookInspector.InvalidateCallButtons();
+            }
+        }
+
+        /// <summary>
+        /// The ribbon's Dial, with the same guard as the command bar buttons.
+        /// </summary>
+        internal void RibbonCall(string callString, string contactId)
+        {
+            lock (padlock)
+            {
+                if (IsCallPlacing == true)
+                {
+                    return;
+                }
+                IsCallPlacing = true;
+                CallString(callString, contactId);
+            }
+        }
+
+        internal void RibbonHangUp()
+        {
+            HangUp();
+        }
+
+        internal void RibbonOptions()
+        {
+            OpenConfig();
         }
     }
 }

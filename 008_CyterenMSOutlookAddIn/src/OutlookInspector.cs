@@ -30,6 +30,51 @@ namespace Cyteren.MS.Outlook.AddIn
         public event EventHandler Close;
         public event EventHandler<InvalidateEventArgs> InvalidateControl;
 
+        /// <summary>
+        /// Wraps a contact or journal inspector: hooks its item's Open, Close and PropertyChange and the
+        /// window's Close, and builds the call strings and the recent-calls menu.
+        /// </summary>
+        public OutlookInspector(Inspector inspector)
+        {
+            m_Window = inspector;
+            m_Contact = inspector.CurrentItem as ContactItem;
+            m_Journal = inspector.CurrentItem as JournalItem;
+            if (m_Contact != null)
+            {
+                m_Contact.Open += m_Contact_Open;
+                m_Contact.Close += m_Contact_Close;
+                m_Contact.PropertyChange += m_Contact_PropertyChange;
+            }
+            if (m_Journal != null)
+            {
+                m_Journal.Open += m_Contact_Open;
+                m_Journal.Close += m_Contact_Close;
+                m_Journal.PropertyChange += m_Contact_PropertyChange;
+            }
+            m_Window.Close += m_Window_Close;
+            GetCallString();
+            ReloadRedialButtons();
+        }
+
+        private void m_Window_Close()
+        {
+            m_Window.Close -= m_Window_Close;
+            if (m_Contact != null)
+            {
+                m_Contact.Open -= m_Contact_Open;
+                m_Contact.Close -= m_Contact_Close;
+                m_Contact.PropertyChange -= m_Contact_PropertyChange;
+            }
+            if (m_Journal != null)
+            {
+                m_Journal.Open -= m_Contact_Open;
+                m_Journal.Close -= m_Contact_Close;
+                m_Journal.PropertyChange -= m_Contact_PropertyChange;
+            }
+            if (Close != null)
+                Close(this, EventArgs.Empty);
+        }
+
         #region EventArgs Classes
         public class InvalidateEventArgs:EventArgs
         {

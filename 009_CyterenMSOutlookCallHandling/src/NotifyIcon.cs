@@ -25,7 +25,7 @@ namespace Cyteren.MS.Outlook.CallHandling
         private readonly Control ui = new Control();
         private readonly System.Windows.Forms.NotifyIcon trayIcon = new System.Windows.Forms.NotifyIcon();
         private readonly Dictionary<string, PhoneCall> calls = new Dictionary<string, PhoneCall>();
-        private readonly Dictionary<string, CallPopup> popups = new Dictionary<string, CallPopup>();
+        private readonly Dictionary<PhoneCall, CallPopup> popups = new Dictionary<PhoneCall, CallPopup>();
         private bool serviceAvailable;
 
         internal UciOutlookClient Client;
@@ -156,12 +156,12 @@ namespace Cyteren.MS.Outlook.CallHandling
                         call.WasConnected = true;
                         MainCall = call;
                         CallPopup popup;
-                        if (popups.TryGetValue(id, out popup))
+                        if (popups.TryGetValue(call, out popup))
                             popup.SetInprogress();
                         break;
                     case "HANGUP":
                         call.CallState = PhoneCall.CallStates.HangingUp;
-                        if (popups.TryGetValue(id, out popup))
+                        if (popups.TryGetValue(call, out popup))
                         {
                             popup.HangingUp();
                             // a pop-up that is no longer shown is not needed after the call
@@ -196,12 +196,11 @@ namespace Cyteren.MS.Outlook.CallHandling
             call.NummerGegenstelle = number;
             call.IsIntern = number.Length <= ConfigSettings.CurrentSettings.InternalNumberLength;
             MainCall = call;
-            if (popups.ContainsKey(call.CallId))
+            if (popups.ContainsKey(call))
                 return;
             CallPopup popup = new CallPopup();
-            popups[call.CallId] = popup;
-            string id = call.CallId;
-            popup.FormClosed += delegate { popups.Remove(id); };
+            popups[call] = popup;
+            popup.FormClosed += delegate { popups.Remove(call); };
             popup.OpenPopup(call);
             popup.InvokeSetBounds(popup.StartX, popup.StartY);
         }

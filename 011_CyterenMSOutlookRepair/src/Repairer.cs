@@ -82,9 +82,9 @@ namespace Cyteren.MS.Outlook.Repair
 
 					foreach (string subKeyName in subKeyNames)
 					{
-						// Case-sensitive substring match, so every add-in key whose name contains
-						// this text is reset, not just one exact name.
-						if (subKeyName.Contains("Cyteren.MS.Outlook"))
+						// Substring match regardless of case (Mono keeps key names in lower case),
+						// so every add-in key whose name contains this text is reset, not just one exact name.
+						if (subKeyName.IndexOf("Cyteren.MS.Outlook", StringComparison.OrdinalIgnoreCase) >= 0)
 						{
 							RegistryKey regSfOutlookAddIn = null;
 

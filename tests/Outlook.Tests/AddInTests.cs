@@ -6,7 +6,8 @@ using Cyteren.MS.Outlook.Config;
 using Microsoft.Office.Core;
 using Xunit;
 
-public class AddInTests : IClassFixture<OutlookFixture>
+[Collection("Outlook")]
+public class AddInTests
 {
     private readonly OutlookFixture o;
 
@@ -25,8 +26,8 @@ public class AddInTests : IClassFixture<OutlookFixture>
 
         Assert.Equal(new[] { "BusinessTelephoneNumber [Anna Berger]: +497219876543", "MobileTelephoneNumber [Anna Berger]: +491715550101" }, o.Ui(() => combo.Items.ToArray()));
         Assert.Equal(anna.EntryID, combo.Tag);
-        // not connected to a tray client: nothing can be dialled
-        Assert.False(o.Ui(() => bar.Controls.OfType<CommandBarButton>().First().Enabled));
+        // no tray client serves (or the last one has quit): nothing can be dialled
+        o.WaitFor(() => !bar.Controls.OfType<CommandBarButton>().First().Enabled, "the Dial button disabled");
     }
 
     [Theory]

@@ -1,10 +1,15 @@
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Cyteren.MS.Outlook.CallHandling;
 using Cyteren.MS.Outlook.CommonOutlook;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Core;
 using Xunit;
 
 /// <summary>Calls through the tray client (005) logged in to the telephony stand-in.</summary>
-public class CallTests : IClassFixture<OutlookFixture>
+[Collection("Outlook")]
+public class CallTests
 {
     private readonly OutlookFixture o;
 
@@ -31,6 +36,34 @@ public class CallTests : IClassFixture<OutlookFixture>
             Assert.NotEqual(new System.Guid().ToString(), entry.Callid);
             CommandBarPopup redial = o.Ui(() => bar.Controls.OfType<CommandBarPopup>().Single());
             o.WaitFor(() => redial.Controls.OfType<CommandBarButton>().Any(b => b.Caption == "BusinessTelephoneNumber [Maria Lindner]: +497215550200"), "the call in the redial popup");
+        }
+    }
+
+    [Fact]
+    public void ARingingCallPopsUpTheContactFoundByNumberAndTheHangUpWritesTheJournal()
+    {
+        using (TrayClientProcess tray = new TrayClientProcess())
+        {
+            CommandBarButton dial = o.Ui(() => o.Bar.Controls.OfType<CommandBarButton>().First());
+            o.WaitFor(() => dial.Enabled, "the Dial button enabled once the tray client serves");
+            int after = tray.Server.LineCount;
+            tray.Server.WriteLine("ring 07219876543 Anna");
+            string id = Regex.Match(tray.Server.WaitForLine("^CALLBACK receiveCallState .*state=RINGING", after: after), @"id=(\w+)").Groups[1].Value;
+
+            o.WaitFor(() => Application.OpenForms.OfType<CallPopup>().Any(p => p.Visible), "a visible call pop-up");
+            CallPopup popup = o.Ui(() => Application.OpenForms.OfType<CallPopup>().Single(p => p.Visible));
+            Assert.Equal("Anna Berger", o.Ui(() => popup.Controls.Find("lblName", true)[0].Text));
+            Assert.Contains("Berger Maschinenbau GmbH", o.Ui(() => popup.Controls.Find("lblAdditionalInfo", true)[0].Text));
+
+            tray.Server.WriteLine("answer " + id);
+            tray.Server.WaitForLine("^CALLBACK receiveCallState id=" + id + " state=CONNECTED", after: after);
+            tray.Server.WriteLine("hangup " + id);
+            Outlook.Items journal = o.Ui(() => o.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderJournal).Items);
+            o.WaitFor(() => RedialEntries.GetInstance().Items.Any(e => e.Callid == id && e.CallStateEntry == RedailEntry.CallState.InboundOK), "the redial entry of the answered call");
+            Outlook.JournalItem entry = o.Ui(() => journal.OfType<Outlook.JournalItem>().Last());
+            Assert.Equal("Anna Berger", o.Ui(() => ((Outlook.ContactItem)entry.Links[1].Item).FullName));
+            Assert.Equal(0, entry.Duration);
+            Assert.DoesNotContain("Missed", entry.Body);
         }
     }
 }

@@ -11,6 +11,9 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
+[Xunit.CollectionDefinition("Outlook")]
+public class OutlookCollection : Xunit.ICollectionFixture<OutlookFixture> { }
+
 public sealed class OutlookFixture : IDisposable, IRuntimeServiceProvider, IHostItemProvider
 {
     private readonly Thread thread;
