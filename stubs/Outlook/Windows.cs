@@ -28,8 +28,8 @@ namespace Microsoft.Office.Interop.Outlook
             Controls.Add(tabs);
             ToolStripPanel bars = new ToolStripPanel { Dock = DockStyle.Top };
             Controls.Add(bars);
-            foreach (CommandBar bar in explorer.CommandBars) bars.Join(new CommandBarStrip(bar));
-            explorer.CommandBars.BarAdded += b => Ui(() => bars.Join(new CommandBarStrip(b)));
+            foreach (CommandBar bar in explorer.CommandBars) bars.Join(new CommandBarStrip(bar), bars.Rows.Length);
+            explorer.CommandBars.BarAdded += b => Ui(() => bars.Join(new CommandBarStrip(b), bars.Rows.Length));
 
             contacts.SelectedIndexChanged += delegate { if (contacts.SelectedItem != null) explorer.Select(((Entry)contacts.SelectedItem).Item); };
             contacts.DoubleClick += delegate { if (contacts.SelectedItem != null) ((Entry)contacts.SelectedItem).Item.Display(); };
@@ -80,7 +80,7 @@ namespace Microsoft.Office.Interop.Outlook
             this.inspector = inspector;
             OutlookItem item = (OutlookItem)inspector.CurrentItem;
             Text = (item is ContactItem ? "Contact - " : "Journal Entry - ") + inspector.Caption;
-            Size = new Size(640, 460);
+            Size = new Size(760, 520);
 
             TableLayoutPanel fields = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
             fields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 200));
@@ -104,17 +104,21 @@ namespace Microsoft.Office.Interop.Outlook
             }
             Controls.Add(fields);
 
-            ToolStripPanel bars = new ToolStripPanel { Dock = DockStyle.Top };
-            Controls.Add(bars);
+            // one strip a row, top down: Save & Close, the item's command bars, the ribbon
+            List<ToolStrip> strips = new List<ToolStrip>();
             ToolStrip main = new ToolStrip();
             main.Items.Add("Save && Close", null, delegate { foreach (Control c in fields.Controls) if (c is TextBox) c.Focus(); Validate(); item.Save(); Close(); });
-            bars.Join(main);
-            foreach (CommandBar bar in inspector.CommandBars) bars.Join(new CommandBarStrip(bar));
-            inspector.CommandBars.BarAdded += b => bars.Join(new CommandBarStrip(b));
+            strips.Add(main);
+            foreach (CommandBar bar in inspector.CommandBars) strips.Add(new CommandBarStrip(bar));
             if (app.Ribbon != null)
             {
                 RibbonStrip ribbon = RibbonStrip.Create(app, inspector);
-                if (ribbon != null) bars.Join(ribbon);
+                if (ribbon != null) strips.Add(ribbon);
+            }
+            for (int i = strips.Count - 1; i >= 0; i--)
+            {
+                strips[i].Dock = DockStyle.Top;
+                Controls.Add(strips[i]);
             }
             FormClosed += delegate { inspector.CloseInspector(); };
         }
