@@ -94,6 +94,11 @@ namespace Microsoft.Office.Interop.Outlook
                 fields.Controls.Add(new Label { Text = name, AutoSize = true, Anchor = AnchorStyles.Left });
                 fields.Controls.Add(box);
             }
+            foreach (UserProperty p in item.UserProperties)
+            {
+                fields.Controls.Add(new Label { Text = p.Name, AutoSize = true });
+                fields.Controls.Add(new Label { Text = Convert.ToString(p.Value), AutoSize = true });
+            }
             JournalItem j = item as JournalItem;
             if (j != null)
             {
