@@ -79,6 +79,12 @@ public class AddInTests
     [Fact]
     public void GetPhoneIdsIsEmptyWhileDisconnected()
     {
-        Assert.Empty(o.Ui(() => new UciOutlookClient(new NotifyIcon()).GetPhoneIds()));
+        Assert.Empty(o.Ui(() =>
+        {
+            NotifyIcon notifier = new NotifyIcon();
+            UciOutlookClient client = new UciOutlookClient(notifier);
+            try { return client.GetPhoneIds(); }
+            finally { client.Close(); notifier.CloseNotifier(); }
+        }));
     }
 }
