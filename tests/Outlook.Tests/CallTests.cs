@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -9,16 +10,23 @@ using Xunit;
 
 /// <summary>Calls through the tray client (005) logged in to the telephony stand-in.</summary>
 [Collection("Outlook")]
-public class CallTests
+public class CallTests : IClassFixture<CallTests.Tray>
 {
     private readonly OutlookFixture o;
+    private readonly TrayClientProcess tray;
 
-    public CallTests(OutlookFixture fixture) { o = fixture; }
+    /// <summary>One tray client for these tests, so that the add-in stays attached to it.</summary>
+    public sealed class Tray : IDisposable
+    {
+        public readonly TrayClientProcess Process = new TrayClientProcess();
+        public void Dispose() { Process.Dispose(); }
+    }
+
+    public CallTests(OutlookFixture fixture, Tray tray) { o = fixture; this.tray = tray.Process; }
 
     [Fact]
     public void ATypedNumberIsNormalisedDialledAndRecordedForRedial()
     {
-        using (TrayClientProcess tray = new TrayClientProcess())
         {
             CommandBar bar = o.Bar;
             CommandBarComboBox combo = o.Ui(() => bar.Controls.OfType<CommandBarComboBox>().Single());
@@ -36,13 +44,18 @@ public class CallTests
             Assert.NotEqual(new System.Guid().ToString(), entry.Callid);
             CommandBarPopup redial = o.Ui(() => bar.Controls.OfType<CommandBarPopup>().Single());
             o.WaitFor(() => redial.Controls.OfType<CommandBarButton>().Any(b => b.Caption == "BusinessTelephoneNumber [Maria Lindner]: +497215550200"), "the call in the redial popup");
+
+            CommandBarButton hangUp = o.Ui(() => bar.Controls.OfType<CommandBarButton>().ElementAt(1));
+            o.WaitFor(() => hangUp.Enabled, "the Hang Up button enabled while the call proceeds");
+            o.Ui(() => hangUp.Execute());
+            tray.Server.WaitForLine(@"^CALL ucp\.v20\.server\.communication\.call\.hangupCall " + entry.Callid, after: after);
+            o.WaitFor(() => dial.Enabled, "the Dial button enabled again after the hang-up");
         }
     }
 
     [Fact]
     public void ARingingCallPopsUpTheContactFoundByNumberAndTheHangUpWritesTheJournal()
     {
-        using (TrayClientProcess tray = new TrayClientProcess())
         {
             CommandBarButton dial = o.Ui(() => o.Bar.Controls.OfType<CommandBarButton>().First());
             o.WaitFor(() => dial.Enabled, "the Dial button enabled once the tray client serves");
