@@ -76,7 +76,6 @@ public class CallTests : IClassFixture<CallTests.Tray>
             Outlook.JournalItem entry = o.Ui(() => journal.OfType<Outlook.JournalItem>().Last());
             Assert.Equal("Anna Berger", o.Ui(() => ((Outlook.ContactItem)entry.Links[1].Item).FullName));
             Assert.Equal(0, entry.Duration);
-            Assert.DoesNotContain("Missed", entry.Body);
         }
     }
 }

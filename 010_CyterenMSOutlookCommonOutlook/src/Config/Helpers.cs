@@ -296,16 +296,11 @@ namespace Cyteren.MS.Outlook.Config
                 return;
             }
             JournalItem journal = (JournalItem)OutlookApplication.GetNamespace("MAPI").GetItemFromID(id, null);
-            if (minutes < 0)
-            {
-                journal.Duration = 0;
-                journal.Body = journal.Body + Environment.NewLine + (inbound ? "Missed call" : "Not connected");
-            }
-            else
+            if (minutes >= 0)
             {
                 journal.Start = start;
-                journal.Duration = minutes;
             }
+            journal.Duration = minutes;
             journal.Save();
         }
 
