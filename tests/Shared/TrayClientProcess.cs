@@ -92,18 +92,7 @@ public sealed class TrayClientProcess : IDisposable
 
     public void Dispose()
     {
-        try
-        {
-            if (!_process.HasExited)
-            {
-                _process.Kill();
-            }
-            _process.WaitForExit(5000);
-        }
-        catch (InvalidOperationException)
-        {
-        }
-        _process.Dispose();
+        UcpServerProcess.Stop(_process);
         if (_ownsServer)
         {
             Server.Dispose();

@@ -104,18 +104,24 @@ public sealed class UcpServerProcess : IDisposable
         }
     }
 
-    public void Dispose()
+    /// <summary>Kills a child process of a test fixture, if it still runs, and releases it.</summary>
+    internal static void Stop(Process process)
     {
         try
         {
-            if (!_process.HasExited)
-                _process.Kill();
-            _process.WaitForExit(5000);
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit(5000);
         }
         catch (InvalidOperationException)
         {
         }
-        _process.Dispose();
+        process.Dispose();
+    }
+
+    public void Dispose()
+    {
+        Stop(_process);
         if (_ownsFiles)
         {
             try { Directory.Delete(FilesDir, true); } catch (IOException) { }
