@@ -22,8 +22,7 @@ namespace torvaNex.MSCRM.CTI
         /// </summary>
         static readonly string[][] SearchEntities = {
             new string[] { "account", "accountid", "name", "telephone1 telephone2 telephone3", "Firma" },
-            new string[] { "contact", "contactid", "fullname", "telephone1 telephone2 telephone3 mobilephone", "Kontakt" },
-            new string[] { "lead", "leadid", "fullname", "telephone1 telephone2 telephone3 mobilephone", "Lead" }
+            new string[] { "contact", "contactid", "fullname", "telephone1 telephone2 telephone3 mobilephone", "Kontakt" }
         };
 
         private string serviceUrl;
@@ -53,7 +52,7 @@ namespace torvaNex.MSCRM.CTI
         }
 
         /// <summary>
-        /// Sucht Firmen, Kontakte und Leads, deren Telefonnummer auf number endet, und legt sie in
+        /// Sucht Firmen und Kontakte, deren Telefonnummer auf number endet, und legt sie in
         /// call.CallingCrmRecord ab (leer, wenn nichts gefunden wurde).
         /// </summary>
         public void SearchNumber(string number, ref torvaNexCtiCall call)

@@ -45,7 +45,7 @@ namespace torvaNex.MSCRM.CTI
         public Guid CallerCrmGuid;
         public string CallerCrmName;
         /// <summary>
-        /// Entitätsname im CRM, z.B. "account", "contact", "lead"
+        /// Entitätsname im CRM, z.B. "account", "contact"
         /// </summary>
         public string CallerCrmObjectTypeName;
         public string AdditionalInfos;

@@ -22,10 +22,10 @@ namespace Crm.Tests
             }
         }
 
-        /// <summary>Accounts, contacts and leads whose phone numbers end with the number are found.</summary>
+        /// <summary>Accounts and contacts whose phone numbers end with the number are found.</summary>
         [Theory]
         [InlineData("30111222", "contact:Anna Berger")]
-        [InlineData("89333444", "account:Dorn Maschinenbau GmbH|contact:Carl Dorn|lead:Eva Fuchs")]
+        [InlineData("89333444", "account:Dorn Maschinenbau GmbH|contact:Carl Dorn")]
         [InlineData("401234", "")]
         public void SearchNumberFindsTheRecordsOfTheNumber(string number, string expected)
         {
@@ -43,7 +43,7 @@ namespace Crm.Tests
         /// activity whose subject names the records found, or the number.</summary>
         [Theory]
         [InlineData("0030111222", "Anna Berger (030111222)", "VERPASST: Anruf von Anna Berger", "regardingobjectid='contact:")]
-        [InlineData("0089333444", "089333444 (3 gefunden)", "VERPASST: Anruf von Dorn Maschinenbau GmbH, Carl Dorn, Eva Fuchs", "from='account:.*,contact:.*,lead:")]
+        [InlineData("0089333444", "089333444 (2 gefunden)", "VERPASST: Anruf von Dorn Maschinenbau GmbH, Carl Dorn", "from='account:.*,contact:")]
         [InlineData("00401234", "0401234 nicht im System.", "VERPASST: Anruf von 0401234", "phonenumber='0401234' directioncode='false'")]
         public void MissedCallPopsUpAndCreatesItsActivity(string number, string popup, string subject, string more)
         {
