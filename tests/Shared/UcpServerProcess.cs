@@ -37,7 +37,7 @@ public sealed class UcpServerProcess : IDisposable
         FilesDir = filesDir ?? Path.Combine(Path.GetTempPath(), "ucp-files-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(FilesDir);
 
-        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UcpServer.exe");
+        string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(UcpServerProcess).Assembly.CodeBase).LocalPath), "UcpServer.exe");
         string args = "--host 127.0.0.1 --port 0 --domain " + domain + " --user " + user + ":" + password +
                       " --phones " + phones + " --files \"" + FilesDir + "\"";
         bool mono = Type.GetType("Mono.Runtime") != null;

@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using Cyteren.Integration.Uci.V20;
 using Cyteren.WinClient.Client;
+using Cyteren.WinClient.Forms;
 using Cyteren.WinClient.Settings;
 using Cyteren.WinClient.StateMashine;
 using Cyteren.WinClient.UcpImplementation;
@@ -12,13 +17,16 @@ using Xunit;
 namespace WinClient.Tests
 {
     /// <summary>
-    /// One UcpManager, as MainForm's worker creates it, against the telephony stand-in, with its
-    /// settings in a temp config folder.
+    /// MainForm, run on a UI thread of its own as Program runs it, and the UcpManager its worker
+    /// creates, against the telephony stand-in, with its settings in a temp config folder. A
+    /// process can register UCI only once, so this is the one UcpManager of the test process.
     /// </summary>
     public sealed class Session : IDisposable
     {
         public readonly UcpServerProcess Server = new UcpServerProcess();
+        public MainForm Form;
         internal readonly UcpManager Manager;
+        private readonly Thread _ui;
         public readonly List<string> Events = new List<string>();
         public IDictionary<string, object> LastCall;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "winclient-" + Guid.NewGuid().ToString("N"));
@@ -28,12 +36,19 @@ namespace WinClient.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
             Directory.CreateDirectory(_dir);
             WriteConfig(Server.Password);
-            Manager = new UcpManager();
+            var created = new ManualResetEvent(false);
+            _ui = new Thread(() => { Form = new MainForm(); created.Set(); Application.Run(Form); });
+            _ui.IsBackground = true;
+            _ui.SetApartmentState(ApartmentState.STA);
+            _ui.Start();
+            created.WaitOne();
+            // The worker thread ends once it has created and started the UcpManager.
+            ((Thread)typeof(MainForm).GetField("_worker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form)).Join();
+            Manager = (UcpManager)typeof(MainForm).GetField("_ucpManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
             Manager.ConnectedEvent += (s, e) => Add("connected");
             Manager.ErrorEvent += (s, e) => Add("error " + e.ErrorEvents);
             Manager.InitializedEvent += (s, e) => Add("initialized");
             Manager.ReceivedCallStateEvent += (s, e) => { LastCall = e.CallState; Add("call " + e.CallState["state"]); };
-            Manager.Start();
         }
 
         public void WriteConfig(string password)
@@ -94,6 +109,8 @@ namespace WinClient.Tests
         {
             Disconnect();
             Manager.Dispose();
+            Form.Invoke((MethodInvoker)Form.Close);
+            _ui.Join(30000);
             Server.Dispose();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             try { Directory.Delete(_dir, true); } catch (IOException) { }
@@ -150,6 +167,37 @@ namespace WinClient.Tests
             {
                 _session.WriteConfig(_session.Server.Password);
             }
+        }
+
+        [Fact]
+        public void CallListShowsTheRingingAndConnectedCallsButNotAHungUpOne()
+        {
+            _session.Connect();
+            string[] ids = new string[3];
+            string[] rings = { "0456 Bob", "0711999 Eve", "0300 Ann" };
+            for (int i = 0; i < 3; i++)
+            {
+                int after = _session.Server.LineCount;
+                _session.Server.WriteLine("ring " + rings[i]);
+                ids[i] = Regex.Match(_session.Server.WaitForLine("^CALLBACK .* state=RINGING", 30000, after), "id=(\\S+)").Groups[1].Value;
+            }
+            _session.Server.WriteLine("answer " + ids[1]);
+            _session.Server.WriteLine("hangup " + ids[2]);
+            _session.Server.WaitForLine("^CALLBACK .* id=" + ids[2] + " state=HANGUP");
+
+            var item = (ToolStripMenuItem)typeof(MainForm).GetField("callListToolStripMenuItem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_session.Form);
+            string[] rows = (string[])_session.Form.Invoke((Func<string[]>)(() =>
+            {
+                item.PerformClick();
+                WebForm window = Application.OpenForms.OfType<WebForm>().Single();
+                ListView list = window.Controls.OfType<ListView>().Single();
+                string[] shown = list.Items.Cast<ListViewItem>().Select(r => string.Join(" ", r.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text))).ToArray();
+                window.Close();
+                return shown;
+            }));
+            Assert.Contains(ids[0] + " RINGING 0456 Bob 201 ", rows);
+            Assert.Contains(ids[1] + " CONNECTED 0711999 Eve 201 ", rows);
+            Assert.DoesNotContain(rows, r => r.StartsWith(ids[2] + " "));
         }
     }
 }

@@ -78,6 +78,8 @@ namespace Cyteren.WinClient.Forms
         private Thread _worker;
         private AboutDialog m_AboutDialog;
         private SettingsDialog m_SettingsDialog;
+        private WebForm m_CallListForm;
+        private static readonly string[] CallListFields = { "id", "state", "callerNumber", "callerName", "calledNumber", "calledName" };
 
         public static bool RegisterTapi = false;
         private bool _showErrorTip = true;
@@ -811,8 +813,40 @@ namespace Cyteren.WinClient.Forms
             ShowSettingsDialog();
         }
 
+        /// <summary>
+        /// Lists the calls the client holds on the server now, one row each with the fields of its
+        /// state. The window is kept and filled again on every click.
+        /// </summary>
         private void callListToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (m_CallListForm == null || m_CallListForm.IsDisposed)
+            {
+                m_CallListForm = new WebForm();
+                m_CallListForm.Text = callListToolStripMenuItem.Text;
+                m_CallListForm.ClientSize = new Size(600, 200);
+                ListView list = new ListView();
+                list.View = View.Details;
+                list.Dock = DockStyle.Fill;
+                foreach (string field in CallListFields)
+                {
+                    list.Columns.Add(field, 90);
+                }
+                m_CallListForm.Controls.Add(list);
+            }
+            ListView calls = (ListView)m_CallListForm.Controls[0];
+            calls.Items.Clear();
+            foreach (string callId in _ucpManager.GetCallIds())
+            {
+                IDictionary<string, object> state = _ucpManager.GetCallState(callId);
+                string[] row = new string[CallListFields.Length];
+                for (int i = 0; i < row.Length; i++)
+                {
+                    row[i] = state.ContainsKey(CallListFields[i]) ? state[CallListFields[i]].ToString() : "";
+                }
+                calls.Items.Add(new ListViewItem(row));
+            }
+            m_CallListForm.Show();
+            m_CallListForm.Activate();
         }
 
         private void quickDialToolStripTextBox_KeyPress(object sender, KeyPressEventArgs e)
