@@ -32,7 +32,7 @@ public sealed class TrayClientProcess : IDisposable
 
     public static string ExePath
     {
-        get { return Path.Combine(Path.GetDirectoryName(new Uri(typeof(TrayClientProcess).Assembly.CodeBase).LocalPath), "CYTEREN-WinClient.exe"); }
+        get { return Path.Combine(UcpServerProcess.BinDir, "CYTEREN-WinClient.exe"); }
     }
 
     public TrayClientProcess(UcpServerProcess server = null)

@@ -37,7 +37,7 @@ public sealed class UcpServerProcess : IDisposable
         FilesDir = filesDir ?? Path.Combine(Path.GetTempPath(), "ucp-files-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(FilesDir);
 
-        string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(UcpServerProcess).Assembly.CodeBase).LocalPath), "UcpServer.exe");
+        string exe = Path.Combine(BinDir, "UcpServer.exe");
         string args = "--host 127.0.0.1 --port 0 --domain " + domain + " --user " + user + ":" + password +
                       " --phones " + phones + " --files \"" + FilesDir + "\"";
         bool mono = Type.GetType("Mono.Runtime") != null;
@@ -102,6 +102,12 @@ public sealed class UcpServerProcess : IDisposable
             _lines.Add(line);
             Monitor.PulseAll(_lines);
         }
+    }
+
+    /// <summary>The test assembly's folder, where the exes land (also when the test runs without an AppDomain of its own).</summary>
+    internal static string BinDir
+    {
+        get { return Path.GetDirectoryName(new Uri(typeof(UcpServerProcess).Assembly.CodeBase).LocalPath); }
     }
 
     /// <summary>Kills a child process of a test fixture, if it still runs, and releases it.</summary>
