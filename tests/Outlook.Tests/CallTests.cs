@@ -68,14 +68,22 @@ public class CallTests : IClassFixture<CallTests.Tray>
             Assert.Equal("Anna Berger", o.Ui(() => popup.Controls.Find("lblName", true)[0].Text));
             Assert.Contains("Berger Maschinenbau GmbH", o.Ui(() => popup.Controls.Find("lblAdditionalInfo", true)[0].Text));
 
-            tray.Server.WriteLine("answer " + id);
-            tray.Server.WaitForLine("^CALLBACK receiveCallState id=" + id + " state=CONNECTED", after: after);
-            tray.Server.WriteLine("hangup " + id);
             Outlook.Items journal = o.Ui(() => o.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderJournal).Items);
+            DateTime rang = o.Ui(() => journal.OfType<Outlook.JournalItem>().Last().Start);
+            // The tray client hands each call state on in a thread of its own, so a quick HANGUP can pass
+            // the CONNECTED: the hang-up waits, as a person does, until the add-in has the call connected.
+            bool connected = false;
+            CallStateChangedHandler seen = state => connected |= state == PhoneCall.CallStates.call_connected;
+            GeneralCallHandler.CallStateChanged += seen;
+            tray.Server.WriteLine("answer " + id);
+            o.WaitFor(() => connected, "the add-in sees the call connected");
+            GeneralCallHandler.CallStateChanged -= seen;
+            tray.Server.WriteLine("hangup " + id);
             o.WaitFor(() => RedialEntries.GetInstance().Items.Any(e => e.Callid == id && e.CallStateEntry == RedailEntry.CallState.InboundOK), "the redial entry of the answered call");
             Outlook.JournalItem entry = o.Ui(() => journal.OfType<Outlook.JournalItem>().Last());
             Assert.Equal("Anna Berger", o.Ui(() => ((Outlook.ContactItem)entry.Links[1].Item).FullName));
             Assert.Equal(0, entry.Duration);
+            Assert.True(entry.Start > rang, "the hang-up writes the time the call was connected as the start");
         }
     }
 }

@@ -52,7 +52,9 @@ namespace Cyteren.WinClient.Forms
             cancel.Click += delegate { Choose(DialogResult.Cancel); };
             ignore.Click += delegate { Choose(DialogResult.Ignore); };
             Controls.AddRange(new Control[] { _state, _retry, cancel, ignore });
-            HandleCreated += delegate { _created.Set(); };
+            // Shown, not HandleCreated: Mono raises HandleCreated before the form knows its thread,
+            // and until then Invoke runs on the caller's thread (a Hide there hangs Mono's X11 driver).
+            Shown += delegate { _created.Set(); };
             FormClosing += delegate(object sender, FormClosingEventArgs e)
             {
                 // The window's close box counts as Ignore; only CloseForm ends the form.
