@@ -159,7 +159,7 @@ namespace JabberNetExtensions
                 return;
             }
 
-            if(jabberNetConnection.SSL && jabberNetConnection.AutoStartTLS)
+            if(jabberNetConnection.AutoStartTLS)
             {
                 _security = ServerSecurity.TLS;
                 return;
@@ -214,6 +214,7 @@ namespace JabberNetExtensions
             _authError = false;
             _socketError = false;
             _error = false;
+            _authenticated = false;
             int counter;
             _connection = new JabberClient();
             lock (_connection)
@@ -287,6 +288,7 @@ namespace JabberNetExtensions
                         {
                             _connection.Close();
                             _connection.Dispose();
+                            _connected = false;
                             XmppConnection.log.Error("If no Error is logged above, the Connection is closed due to a Timeout while Connecting");
                             return;
                         }
@@ -415,11 +417,13 @@ namespace JabberNetExtensions
                     }
 
 
-                    String pattern = "from=.* id=";
+                    String pattern = "<stream:stream[^>]*\\sfrom=['\"]([^'\"]*)['\"]";
                     System.Text.RegularExpressions.Match answer = System.Text.RegularExpressions.Regex.Match(txt, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    String txt2 = answer.Groups[0].ToString();
-                    txt2 = txt2.Remove(0, 6);
-                    txt2 = txt2.Remove(txt2.Length - 5, 5);
+                    if (!answer.Success)
+                    {
+                        return; // the stream header comes in a later packet
+                    }
+                    String txt2 = answer.Groups[1].ToString();
                     String newServer = txt2;
                     _connection.Server = newServer;
 
@@ -458,7 +462,7 @@ namespace JabberNetExtensions
 
         void _connection_OnIQ(object sender, jabber.protocol.client.IQ iq)
         {
-            if (string.IsNullOrEmpty(iq.InnerText) && !iq.OuterXml.Contains("methodResponse"))
+            if (iq.Type != jabber.protocol.client.IQType.error && string.IsNullOrEmpty(iq.InnerText) && !iq.OuterXml.Contains("methodResponse"))
                 return; //nothing to do here.
 
             if (iq.Type == jabber.protocol.client.IQType.error)
@@ -489,17 +493,20 @@ namespace JabberNetExtensions
 
         void rpc_ReceivedFaultEvent(object sender, EventArgs e)
         {
-            ReceivedFaultEvent(this, e);
+            if (ReceivedFaultEvent != null)
+                ReceivedFaultEvent(this, e);
         }
 
         void rpc_ReceivedMethodCallEvent(object sender, XmppXmlRpcMethodCallReceivedEventArgs e)
         {
-            ReceivedMethodCallEvent(this, e);
+            if (ReceivedMethodCallEvent != null)
+                ReceivedMethodCallEvent(this, e);
         }
 
         void rpc_ReceivedResponseEvent(object sender, XmppXmlRpcMethodResponseEventArgs e)
         {
-            ReceivedResponseEvent(this, e);
+            if (ReceivedResponseEvent != null)
+                ReceivedResponseEvent(this, e);
         }
 
         void _connection_OnStreamInit(object sender, ElementStream stream)

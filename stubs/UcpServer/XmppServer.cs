@@ -122,9 +122,10 @@ namespace UcpServerStandIn
                     continue;
                 if (_reader.LocalName != "stream" || _reader.NamespaceURI != STREAM_NS)
                     return false;
-                // One write, so the first text the client reads holds from='<domain>' before id=.
-                Write("<?xml version='1.0'?><stream:stream xmlns='jabber:client' xmlns:stream='" + STREAM_NS + "' from='" +
-                      _server.Settings.Domain + "' id='s" + System.Threading.Interlocked.Increment(ref s_streamCounter) +
+                // The declaration on its own, then the header with its id before from='<domain>', as servers may send them.
+                Write("<?xml version='1.0'?>");
+                Write("<stream:stream xmlns='jabber:client' xmlns:stream='" + STREAM_NS + "' id='s" +
+                      System.Threading.Interlocked.Increment(ref s_streamCounter) + "' from='" + _server.Settings.Domain +
                       "' version='1.0'>" + features);
                 return true;
             }

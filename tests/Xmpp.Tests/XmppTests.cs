@@ -6,9 +6,13 @@ using Cyteren.Integration.Uci.Ucp.V20;
 using Cyteren.Integration.Uci.Ucp.V20.Client;
 using Cyteren.Integration.Uci.Ucp.V20.Server;
 using jabber;
+using jabber.client;
 using JabberNetExtensions;
 using JabberNetExtensions.XmlRpc;
 using JabberNetExtensions.Xmpp;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
 using Xunit;
 
 public class XmppTests : IClassFixture<XmppTests.ServerFixture>
@@ -101,6 +105,50 @@ public class XmppTests : IClassFixture<XmppTests.ServerFixture>
     }
 
     [Fact]
+    public void Connect_AgainWithAWrongPassword_IsNeitherAuthenticatedNorConnected()
+    {
+        XmppConnection connection = Connect(_ucp.Password);
+        Assert.True(connection.Authenticated);
+        connection.Diconnect();
+        connection.Password = "wrong";
+        connection.Connect();
+        try
+        {
+            Assert.True(connection.AuthError);
+            Assert.False(connection.Authenticated);
+            Assert.False(connection.IsConnected);
+        }
+        finally
+        {
+            connection.Diconnect();
+        }
+    }
+
+    [Fact]
+    public void Connect_OfAWrappedClientWithStartTls_AsksForStartTls()
+    {
+        JabberClient wrapped = new JabberClient();
+        wrapped.User = _ucp.User;
+        wrapped.Server = _ucp.Host;
+        wrapped.Resource = "test-" + Guid.NewGuid().ToString("N");
+        wrapped.Password = _ucp.Password;
+        wrapped.Port = _ucp.Port;
+        wrapped.AutoStartTLS = true;
+        XmppConnection connection = new XmppConnection(wrapped);
+        connection.Connect();
+        try
+        {
+            // The stand-in offers no StartTLS; what counts is that Connect asks jabber-net for it.
+            Assert.True(connection.Authenticated);
+            Assert.True(connection.Connection.AutoStartTLS);
+        }
+        finally
+        {
+            connection.Diconnect();
+        }
+    }
+
+    [Fact]
     public void Proxy_RoundTripsStringsArraysAndStructsAsConcreteTypes()
     {
         XmppConnection connection = Connect(_ucp.Password);
@@ -159,6 +207,53 @@ public class XmppTests : IClassFixture<XmppTests.ServerFixture>
                 connection.Diconnect();
                 Assert.Throws<XmppXmlRpcException>(() => server.probe());
             }
+        }
+        finally
+        {
+            connection.Diconnect();
+        }
+    }
+
+    [Fact]
+    public void Answer_NobodySubscribedTo_RaisesNoErrorOnTheReaderThread()
+    {
+        XmppConnection connection = Connect(_ucp.Password);
+        // The reader thread's errors are only logged: log into memory meanwhile.
+        ILog saved = XmppConnection.log;
+        string repository = Guid.NewGuid().ToString("N");
+        MemoryAppender logged = new MemoryAppender();
+        BasicConfigurator.Configure(LogManager.CreateRepository(repository), logged);
+        XmppConnection.log = LogManager.GetLogger(repository, typeof(XmppConnection));
+        try
+        {
+            // Not opened: nobody takes the answer, so the call times out once the answer came.
+            XmppXmlRpcClient client = new XmppXmlRpcClient(connection);
+            ShortTimeoutConnection ucp = client.CreateRpcProxy<ShortTimeoutConnection>(
+                new XmlRpcTransportJid("cyteren.xmpp.uci", connection.Connection.Server, "CYTEREN"));
+            Assert.Throws<XmppXmlRpcException>(() => ucp.probe());
+        }
+        finally
+        {
+            XmppConnection.log = saved;
+            connection.Diconnect();
+        }
+        Assert.DoesNotContain(logged.GetEvents(), e => e.ExceptionObject is NullReferenceException);
+    }
+
+    [Fact]
+    public void ErrorIq_WithOnlyACondition_RaisesIqErrorEvent()
+    {
+        XmppConnection connection = Connect(_ucp.Password);
+        try
+        {
+            string error = null;
+            connection.IqErrorEvent += (s, e) => error = e.Message;
+            XmppXmlRpcClient client = new XmppXmlRpcClient(connection);
+            client.Open();
+            ShortTimeoutConnection nobody = client.CreateRpcProxy<ShortTimeoutConnection>(
+                new XmlRpcTransportJid("nobody", connection.Connection.Server, "x"));
+            Assert.Throws<XmppXmlRpcException>(() => nobody.probe());
+            Assert.Equal("service-unavailable", error);
         }
         finally
         {
