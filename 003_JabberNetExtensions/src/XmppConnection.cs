@@ -215,13 +215,14 @@ namespace JabberNetExtensions
             _socketError = false;
             _error = false;
             _authenticated = false;
+            _packageCounter = 0;
             int counter;
             _connection = new JabberClient();
             lock (_connection)
             {
                 _connection.User = User;
                 _connection.Server = Server;
-                _connection.NetworkHost = Server;
+                _connection.NetworkHost = NetworkHost ?? Server;
                 _connection.Resource = Resource;
                 _connection.Password = Password;
                 _connection.Port = Port;
