@@ -249,7 +249,6 @@ public class XmppTests : IClassFixture<XmppTests.ServerFixture>
             string error = null;
             connection.IqErrorEvent += (s, e) => error = e.Message;
             XmppXmlRpcClient client = new XmppXmlRpcClient(connection);
-            client.Open();
             ShortTimeoutConnection nobody = client.CreateRpcProxy<ShortTimeoutConnection>(
                 new XmlRpcTransportJid("nobody", connection.Connection.Server, "x"));
             Assert.Throws<XmppXmlRpcException>(() => nobody.probe());
