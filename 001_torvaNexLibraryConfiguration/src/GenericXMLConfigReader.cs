@@ -234,12 +234,11 @@ namespace torvaNex.Library.Configuration
 			{
 				// ExistsAttribute checks every match, but the value comes from SelectSingleNode,
 				// the first match only. If only a later match has the attribute, Attributes[...]
-				// is null and the NullReferenceException is not caught by this XmlException
-				// handler.
+				// is null; the NullReferenceException is logged and "" returned.
 				if (this.ExistsAttribute(XPathExpression,AttributeName))
 					AttributeValue = this.thisXMLDocument.SelectSingleNode(XPathExpression).Attributes[AttributeName].Value;
 			}
-			catch(XmlException ex)
+			catch(Exception ex)
 			{
 				this.torvanexLogging.LogError(ex,LogMessageLevel.Error);
 			}
@@ -257,11 +256,11 @@ namespace torvaNex.Library.Configuration
 			string AttributeValue = "";
 			try
 			{
-				// A missing element or attribute throws NullReferenceException, which is not an
-				// XmlException and so reaches the caller.
+				// A missing element or attribute, or a missing file, throws
+				// NullReferenceException, which is logged and "" returned.
 				AttributeValue = this.thisXMLDocument.SelectSingleNode("//"+ElementName+"[1]").Attributes[AttributeName].Value;
 			}
-			catch(XmlException ex)
+			catch(Exception ex)
 			{
 				this.torvanexLogging.LogError(ex,LogMessageLevel.Error);
 			}
@@ -306,9 +305,10 @@ namespace torvaNex.Library.Configuration
 				ElementAttributes = new string[thisList.Count];
 				for (int i=0; i<thisList.Count; i++)
 				{	
-					// One element without the attribute throws; the array is then returned partly
-					// filled, with null in the later slots.
-					ElementAttributes[i] = thisList[i].Attributes[AttributeName].Value;
+					// An element without the attribute gives "" in its slot.
+					ElementAttributes[i] = "";
+					if (thisList[i].Attributes[AttributeName] != null)
+						ElementAttributes[i] = thisList[i].Attributes[AttributeName].Value;
 				}
 			}
 			catch(Exception ex)

@@ -378,9 +378,9 @@ namespace torvaNex.Library.Configuration
 		{
 			try
 			{
-				// The "//-->" ending means the comment text ends with "//". Text containing "--"
-				// makes the reload throw XmlException, which this method does not catch.
-				System.IO.File.AppendAllText(this._XMLPath, "<!-- "+TextToAppend+"//-->");
+				// The "//-->" ending means the comment text ends with "//". A comment may not
+				// hold "--", so a space goes between two hyphens.
+				System.IO.File.AppendAllText(this._XMLPath, "<!-- "+System.Text.RegularExpressions.Regex.Replace(TextToAppend, "-(?=-)", "- ")+"//-->");
 				this.thisXMLDocument = new XmlDocument();
 				this.thisXMLDocument.XmlResolver = null;
 				this.thisXMLDocument.Load(this._XMLPath);
@@ -395,9 +395,9 @@ namespace torvaNex.Library.Configuration
         /// </summary>
         public void DeleteAll()
         {
-            // FirstChild may be an XML declaration or comment rather than the root. This change is
-            // in memory only and is not saved.
-            this.thisXMLDocument.FirstChild.RemoveAll();
+            // The root element stays, emptied, and the file is saved at once.
+            this.thisXMLDocument.DocumentElement.RemoveAll();
+            this.thisXMLDocument.Save(this._XMLPath);
         }
         /// <summary>
         /// Lösche das erste Element in der Konfigurationsdatei
@@ -406,9 +406,10 @@ namespace torvaNex.Library.Configuration
         public void DeleteFirstElement(string ElementNames)
         {
             XmlNode element = this.thisXMLDocument.SelectSingleNode("//" + ElementNames + "[1]");
-            // Throws NullReferenceException when nothing matches. The change is not saved until
-            // another method saves.
-            element.ParentNode.RemoveChild(element);
+            // Nothing happens when nothing matches. The change is not saved until another method
+            // saves.
+            if (element != null)
+                element.ParentNode.RemoveChild(element);
         }
         /// <summary>
         /// Lösche alle Elemente in der Konfigurationsdatei mit Elementnamen

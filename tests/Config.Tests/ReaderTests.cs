@@ -49,6 +49,14 @@ namespace Config.Tests
         }
 
         [Fact]
+        public void AttributeMissingOnFirstMatchGivesEmptyValue()
+        {
+            var reader = new GenericXMLConfigReader(Write("<root><Server>host1</Server><Server port='5223'>host2</Server></root>"), Log);
+            Assert.Equal("", reader.GetElementAttributeByXPath("//Server", "port"));
+            Assert.Equal("", reader.GetFirstElementAttribute("Server", "port"));
+        }
+
+        [Fact]
         public void MissingFileIsReportedAndReadsEmpty()
         {
             var reader = new GenericXMLConfigReader(Path.Combine(dir, "none.xml"), Log);

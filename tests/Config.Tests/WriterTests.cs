@@ -66,5 +66,21 @@ namespace Config.Tests
             writer.SetAttributeForXPath("//C", "x", "1");
             Assert.Equal("<C x=\"1\">3</C>", OnDisk().DocumentElement.InnerXml);
         }
+
+        [Fact]
+        public void CommentWithDoubleHyphenKeepsFileLoadable()
+        {
+            var writer = new GenericXMLConfigWriter(Cfg, Log, "settings");
+            writer.AppendComment("ports 5222--5223");
+            Assert.Equal(" ports 5222- -5223//", OnDisk().LastChild.Value);
+        }
+
+        [Fact]
+        public void DeleteAllEmptiesRootBehindDeclaration()
+        {
+            File.WriteAllText(Cfg, "<?xml version=\"1.0\"?><settings><A>1</A><B /></settings>");
+            new GenericXMLConfigWriter(Cfg, Log).DeleteAll();
+            Assert.Equal("", OnDisk().DocumentElement.InnerXml);
+        }
     }
 }
