@@ -87,8 +87,6 @@ namespace Cyteren.MS.Exchange
             // Enumerate all contact found in the gal
             foreach (SearchResult sr in results)
             {
-                // If the search failed, GetQueryResult returned null and the foreach above throws
-                // NullReferenceException.
                 ResultPropertyCollection rpc = sr.Properties;
                 WebDAVContact c = new WebDAVContact();
                 
@@ -181,8 +179,7 @@ namespace Cyteren.MS.Exchange
         }
 
         /// <summary>
-        /// Returns null when the search fails; callers that enumerate the result must allow for
-        /// that.
+        /// Throws the search's error when it fails, e.g. server unreachable or bad credentials.
         /// </summary>
         private SearchResultCollection GetQueryResult(string ldapQuery, string domain, string username, string password)
         {
@@ -218,7 +215,7 @@ namespace Cyteren.MS.Exchange
                 }
                 catch
                 {
-                    // no error handling
+                    throw;
                 }
 
                 return results;
@@ -226,8 +223,8 @@ namespace Cyteren.MS.Exchange
             catch (Exception error)
             {
                 Trace.Write(error.Message);
+                throw;
             }
-            return null;
         }
     }
 }

@@ -236,17 +236,15 @@ namespace Cyteren.MS.Exchange
                 {
                     WebDAVhttpWebRequestObject.Credentials = CredentialCache.DefaultCredentials;
                 }
-                // The method, length and body are set before GetRequestStream, because
-                // HttpWebRequest locks these once the stream is obtained.
+                // The method, length and content type are set before GetRequestStream, because
+                // the headers go out once the stream is obtained.
                 WebDAVhttpWebRequestObject.Method = "PROPPATCH";
                 davQueryBytes = System.Text.Encoding.UTF8.GetBytes(davQuery);
                 WebDAVhttpWebRequestObject.ContentLength = davQueryBytes.Length;
+                WebDAVhttpWebRequestObject.ContentType = "text/xml";
                 requestStream = WebDAVhttpWebRequestObject.GetRequestStream();
                 requestStream.Write(davQueryBytes, 0, davQueryBytes.Length);
                 requestStream.Close();
-
-                // ContentType is assigned after the body has been written.
-                WebDAVhttpWebRequestObject.ContentType = "text/xml";
 
                 WebDAVhttpWebResponse = (HttpWebResponse)WebDAVhttpWebRequestObject.GetResponse();
                 responseStream = WebDAVhttpWebResponse.GetResponseStream();
@@ -434,7 +432,7 @@ namespace Cyteren.MS.Exchange
             string[] Properties = new string[0];
             XmlNodeList nl = null;
 
-            nl = ResponseXmlDoc.SelectNodes(xPathExpression);
+            nl = ResponseXmlDoc.SelectNodes(xPathExpression, XmlNsManager);
             if (nl.Count > 0)
             {
                 Properties = new string[nl.Count];
@@ -513,11 +511,10 @@ namespace Cyteren.MS.Exchange
             WebDAVhttpWebRequestObject.Method = "SEARCH";
             davQueryBytes = System.Text.Encoding.UTF8.GetBytes(davQuery);
             WebDAVhttpWebRequestObject.ContentLength = davQueryBytes.Length;
+            WebDAVhttpWebRequestObject.ContentType = "text/xml";
             requestStream = WebDAVhttpWebRequestObject.GetRequestStream();
             requestStream.Write(davQueryBytes, 0, davQueryBytes.Length);
             requestStream.Close();
-
-            WebDAVhttpWebRequestObject.ContentType = "text/xml";
 
             WebDAVhttpWebResponse = (HttpWebResponse)WebDAVhttpWebRequestObject.GetResponse();
             responseStream = WebDAVhttpWebResponse.GetResponseStream();
@@ -605,11 +602,10 @@ namespace Cyteren.MS.Exchange
                     WebDAVhttpWebRequestObject.Method = "PROPPATCH";
                     davQueryBytes = System.Text.Encoding.UTF8.GetBytes(davQuery);
                     WebDAVhttpWebRequestObject.ContentLength = davQueryBytes.Length;
+                    WebDAVhttpWebRequestObject.ContentType = "text/xml";
                     requestStream = WebDAVhttpWebRequestObject.GetRequestStream();
                     requestStream.Write(davQueryBytes, 0, davQueryBytes.Length);
                     requestStream.Close();
-
-                    WebDAVhttpWebRequestObject.ContentType = "text/xml";
 
                     WebDAVhttpWebResponse = (HttpWebResponse)WebDAVhttpWebRequestObject.GetResponse();
                     responseStream = WebDAVhttpWebResponse.GetResponseStream();
@@ -704,11 +700,10 @@ namespace Cyteren.MS.Exchange
                 WebDAVhttpWebRequestObject.Method = "SEARCH";
                 davQueryBytes = System.Text.Encoding.UTF8.GetBytes(davQuery);
                 WebDAVhttpWebRequestObject.ContentLength = davQueryBytes.Length;
+                WebDAVhttpWebRequestObject.ContentType = "text/xml";
                 requestStream = WebDAVhttpWebRequestObject.GetRequestStream();
                 requestStream.Write(davQueryBytes, 0, davQueryBytes.Length);
                 requestStream.Close();
-
-                WebDAVhttpWebRequestObject.ContentType = "text/xml";
 
                 WebDAVhttpWebResponse = (HttpWebResponse)WebDAVhttpWebRequestObject.GetResponse();
                 responseStream = WebDAVhttpWebResponse.GetResponseStream();
@@ -966,7 +961,7 @@ namespace Cyteren.MS.Exchange
                 tn.Text = w.ToString();
                 tn.Tag = w;
 
-                if (w.HasSubs)
+                if (w.HasSubs && w.Subs != null)
                 {
                     tn.Nodes.AddRange(WebFolderTreeToTreeView(w.Subs, foldersToCheck));
                 }

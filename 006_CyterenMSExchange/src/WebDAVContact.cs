@@ -552,7 +552,7 @@ namespace Cyteren.MS.Exchange
 		/// <summary>
 		/// Builds the property XML for a write: the content class and message class mark the item
 		/// as a contact, and each stored property becomes an element named by its prefixed key.
-		/// Values are appended without XML escaping.
+		/// Values are XML-escaped.
 		/// </summary>
 		private string CreateUpdateString() {
 			StringBuilder updateString = new StringBuilder();
@@ -566,11 +566,11 @@ namespace Cyteren.MS.Exchange
 				{
 					updateString.Append(" ").Append("datatype").Append(":dt='string'");
 				}
-				updateString.Append(">").Append(_properties[key]).Append("</").Append(key).Append(">");
+				updateString.Append(">").Append(System.Security.SecurityElement.Escape(_properties[key])).Append("</").Append(key).Append(">");
 				// The full name is also written as the subject.
 				if (key == dav_key_fullName)
 				{
-					updateString.Append("<").Append("mailheader").Append(":subject>").Append(_properties[key]).Append("</").Append("mailheader").Append(":subject>");
+					updateString.Append("<").Append("mailheader").Append(":subject>").Append(System.Security.SecurityElement.Escape(_properties[key])).Append("</").Append("mailheader").Append(":subject>");
 				}
 			}
 			return updateString.ToString();

@@ -92,6 +92,17 @@ namespace Exchange.Tests
             return err;
         }
 
+        /// <summary>Starts the directory stand-in and points the settings at it; returns its port.</summary>
+        private string StartDirectory()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "stubs", "ActiveDirectory"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            int port = FreePort();
+            slapd = Start("bash", "\"" + Path.Combine(dir, "stubs", "ActiveDirectory", "start-slapd.sh") + "\" " + port, port);
+            ConfigSettings.GetInstance().Domain = "127.0.0.1:" + port;
+            return port.ToString();
+        }
+
         private static WebDAVFolder Find(IEnumerable<WebDAVFolder> folders, string name)
         {
             return folders.Single(f => f.FolderName == name);
@@ -167,11 +178,7 @@ namespace Exchange.Tests
         [Fact]
         public void SyncGalAddsUpdatesAndDeletesDirectoryContacts()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "stubs", "ActiveDirectory"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            int port = FreePort();
-            slapd = Start("bash", "\"" + Path.Combine(dir, "stubs", "ActiveDirectory", "start-slapd.sh") + "\" " + port, port);
-            ConfigSettings.GetInstance().Domain = "127.0.0.1:" + port;
+            string port = StartDirectory();
             string gal = WebDAV.GetGalFolderName();
 
             WebDAVContact.SyncGal();
@@ -180,10 +187,46 @@ namespace Exchange.Tests
             Assert.Equal(new[] { "Anna Berg: 3f2504e0-4f89-41d3-9a0c-0305e82c3301", "Bernd Kurz: 8c2d56f0-1f3b-4e8a-9d51-7b6a0e4c2f10",
                 "Clara Extern: d4e9a1b2-7c3f-4a6e-8b0d-1e2f3a4b5c6d" }, Read(gal, "custom:SFObjectGUID"));
 
-            Ldap("ldapmodify", port.ToString(), "dn: cn=Anna Berg,ou=Benutzer,dc=firma,dc=test\nchangetype: modify\nreplace: telephoneNumber\ntelephoneNumber: 0721 4711-299\n");
-            Ldap("ldapdelete", port.ToString(), "cn=Clara Extern,ou=Benutzer,dc=firma,dc=test\n");
+            Ldap("ldapmodify", port, "dn: cn=Anna Berg,ou=Benutzer,dc=firma,dc=test\nchangetype: modify\nreplace: telephoneNumber\ntelephoneNumber: 0721 4711-299\n");
+            Ldap("ldapdelete", port, "cn=Clara Extern,ou=Benutzer,dc=firma,dc=test\n");
             WebDAVContact.SyncGal();
             Assert.Equal(new[] { "Anna Berg: 0721 4711-299", "Bernd Kurz: 201" }, Read(gal, "contact:telephoneNumber"));
+        }
+
+        [Fact]
+        public void SyncGalWritesCompanyWithAmpersand()
+        {
+            string port = StartDirectory();
+            Ldap("ldapmodify", port, "dn: cn=Bernd Kurz,ou=Benutzer,dc=firma,dc=test\nchangetype: modify\nreplace: company\ncompany: Kurz & Partner <KG>\n");
+            WebDAVContact.SyncGal();
+            Assert.Contains("Bernd Kurz: Kurz & Partner <KG>", Read(WebDAV.GetGalFolderName(), "contact:o"));
+        }
+
+        [Fact]
+        public void SyncGalWithUnreachableDirectoryReportsItsError()
+        {
+            ConfigSettings.GetInstance().Domain = "127.0.0.1:" + FreePort();
+            Exception error = Record.Exception(() => WebDAVContact.SyncGal());
+            Assert.NotNull(error);
+            Assert.IsNotType<NullReferenceException>(error);
+        }
+
+        [Fact]
+        public void GetPropertiesXPathTakesTheNamespacePrefixes()
+        {
+            WebDAV webdav = new WebDAV();
+            webdav.GetContacts(uri + "/Kontakte/Kunden", WebDAVContact.WEB_DAV_SELECT);
+            Assert.Equal(new[] { "Erika Beispiel", "Max Mustermann" }, webdav.GetPropertiesXPath("//webdav:response//contact:cn").OrderBy(n => n));
+        }
+
+        [Fact]
+        public void FoldersReturnedWithoutSubsLoadIntoTreeView()
+        {
+            TreeView tv = new TreeView();
+            WebDAVFolder.LoadToTreeView(ref tv, new WebDAV().GetFolderTree(uri, false));
+            // As on saving in ConfigGUI: the entries come back without Subs, Kontakte keeps HasSubs.
+            WebDAVFolder[] entries = WebDAVFolder.GetTreeViewEntries(tv, false);
+            Assert.Equal(new[] { "Archiv", "Kontakte", "Kunden", "Lieferanten" }, WebDAVFolder.WebFolderTreeToTreeView(entries).Select(n => n.Text).OrderBy(n => n));
         }
 
         [Theory]
