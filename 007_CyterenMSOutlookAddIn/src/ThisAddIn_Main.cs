@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using Microsoft.Office.Interop.Outlook;
 
@@ -351,6 +352,7 @@ namespace Cyteren.MS.Outlook.AddIn
                 confGuiForm.DeleteAllRedialEntries += ConfigurationGUI_DeleteAllRedialEntries;
                 confGuiForm.InitializeAllContactsExecute += ConfigurationGUI_InitializeAllContactsExecute;
                 confGuiForm.ShowDialog();
+                confGuiForm.Dispose();
                 confGuiForm = null;
                 ReloadRedialButtons();
                 CheckAndSetPhone(false);
@@ -433,9 +435,9 @@ namespace Cyteren.MS.Outlook.AddIn
         {
             Selection currentSelection = Application.ActiveExplorer().Selection;
             bool changed = false;
-            // When the selection has several contacts the last one wins; the explicit ContactItem
-            // foreach cast throws on any other item type.
-            foreach (ContactItem selectedContactItem in currentSelection)
+            // When the selection has several contacts the last one wins; items of other types are
+            // skipped.
+            foreach (ContactItem selectedContactItem in currentSelection.OfType<ContactItem>())
             {
                 selectedContact = selectedContactItem;
                 changed = true;

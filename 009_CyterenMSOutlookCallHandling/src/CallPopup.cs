@@ -276,6 +276,8 @@ namespace Cyteren.MS.Outlook.CallHandling
                     myPhoneCall = callToShow;
                     myCallBound = myPhoneCall.CallBound;
                     
+                    // The previous call's timer is stopped with it, so it cannot hide this call's popup.
+                    _fadeTimer.Dispose();
                     _fadeTimer = null;
                     _fadeTimer = new Timer();
 
@@ -618,8 +620,14 @@ namespace Cyteren.MS.Outlook.CallHandling
 
         private void lblName_MouseMove(object sender, MouseEventArgs e)
         {
-            Font newFont = new Font(lblName.Font, FontStyle.Bold | FontStyle.Underline);
-            lblName.Font = newFont;
+            // The name is underlined once per visit of the mouse, and the replaced font released.
+            if (!lblName.Font.Underline)
+            {
+                Font oldFont = lblName.Font;
+                Font newFont = new Font(lblName.Font, FontStyle.Bold | FontStyle.Underline);
+                lblName.Font = newFont;
+                oldFont.Dispose();
+            }
         }
 
         private void pictureBox1_Click(object sender, EventArgs e)

@@ -238,12 +238,13 @@ namespace Cyteren.Integration.Uci.V20.Client
 			lock ( this )
 			{
 				// KeepAlive can drop Attached, so Connected is tested again to reconnect in the
-				// same tick instead of 10 seconds later.
+				// same tick instead of 10 seconds later. A tick that waited for the lock while Stop
+				// ran finds the proxy stopped and does not connect again.
 				if( Connected )
 				{
 					KeepAlive();
 				}
-				if( !Connected )
+				if( started && !Connected )
 				{
 					Connect();
 				}
@@ -360,6 +361,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 			{
 				return true;
 			}
+			IpcChannel newIpcChannel = null;
 			try
 			{
 				log.Debug( "CreateChannel: Creating ipc channel." );
@@ -380,7 +382,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 				properties["authorizedGroup"] = identity.Name;
 				properties["exclusiveAddressUse"] = false;
 
-				IpcChannel newIpcChannel = new IpcChannel( properties, clientProvider, serverProvider );
+				newIpcChannel = new IpcChannel( properties, clientProvider, serverProvider );
 
 				ChannelServices.RegisterChannel( newIpcChannel, false );
 
@@ -393,6 +395,11 @@ namespace Cyteren.Integration.Uci.V20.Client
 			catch( Exception e )
 			{
 				log.Error( "CreateChannel: Failed to create ipc channel.", e );
+				// A channel that listens but could not be registered is closed again.
+				if( newIpcChannel != null )
+				{
+					newIpcChannel.StopListening( null );
+				}
 			}
 			return false;
 		}

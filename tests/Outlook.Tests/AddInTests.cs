@@ -30,6 +30,15 @@ public class AddInTests
         o.WaitFor(() => !bar.Controls.OfType<CommandBarButton>().First().Enabled, "the Dial button disabled");
     }
 
+    [Fact]
+    public void ASelectionWithAJournalEntryListsTheNumbersOfItsContact()
+    {
+        CommandBarComboBox combo = o.Ui(() => o.Bar.Controls.OfType<CommandBarComboBox>().Single());
+        var jonas = o.Contact("Jonas Keller");
+        o.Ui(() => o.App.ActiveExplorer().Select(o.App.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olJournalItem), jonas));
+        Assert.Equal(jonas.EntryID, o.Ui(() => combo.Tag));
+    }
+
     [Theory]
     [InlineData("0721/9876-543", "+497219876543")]
     [InlineData("0049 30 1234-56", "+4930123456")]

@@ -101,6 +101,24 @@ namespace WinClient.Tests
         }
 
         [Fact]
+        public void StopWhileTheReconnectTimerTicksStaysDisconnected()
+        {
+            var client = new Client();
+            UciNetProxy proxy = Attach(client);
+            int seen;
+            lock (proxy)
+            {
+                // The timer ticks (every 10 s) while Stop runs, so the tick waits for the lock.
+                Thread.Sleep(11000);
+                proxy.Stop();
+                client.WaitFor("service False");
+                seen = client.Count;
+            }
+            Thread.Sleep(5000);
+            Assert.Equal(seen, client.Count);
+        }
+
+        [Fact]
         public void FaxWithNumberInItsTextIsSentAndItsFilesGoAfterTheSentState()
         {
             string dir = Path.Combine(_tray.ConfigDir, "fax");
