@@ -153,8 +153,8 @@ namespace Cyteren.MS.Outlook.Repair
 						foreach (string valueName in valueNames)
 						{
 							// Remove the Default. It would be nice, but Outlook restores it everytime Outlook starts.
-							// Nevertheless the other keys are important to remove.
-							if (valueName.IndexOf("default") < 0)
+							// Nevertheless the other keys are important to remove. The default value's name is empty.
+							if (valueName.Length > 0 && valueName.IndexOf("default") < 0)
 							{
 								regDisabledItems.DeleteValue(valueName);
 							}

@@ -217,8 +217,7 @@ namespace Cyteren4SFDCBridge
         {
             try
             {
-                // DictionaryToString calls ToString on every value, so a null property throws here
-                // and the whole call state is dropped by the catch below, unreported to the host.
+                // DictionaryToString writes a null property as an empty value.
                 LogText(LOGLEVEL_LOW, "IN: ReceiveCallState(callProperties=" + DictionaryToString(callProperties) + ")");
 
                 // A missing "state" or "id" key throws and is only logged. States other than the
@@ -309,7 +308,7 @@ namespace Cyteren4SFDCBridge
             int i = 0;
             foreach (K key in keys)
             {
-                retval += key.ToString() + "=" + dict[key].ToString();
+                retval += key.ToString() + "=" + dict[key];
                 // A comma separator is added after every key but the last; i counts keys already
                 // written.
                 if (i++ < keys.Count - 1)
@@ -376,9 +375,10 @@ namespace Cyteren4SFDCBridge
             try
             {
                 LogText(LOGLEVEL_LOW, "OUT: DetachClient(client=" + this + ")");
-                // Exceptions other than RemotingException, for example when server was never set
-                // because Connect failed early, leave this method uncaught.
-                server.DetachClient(this);
+                // Exceptions other than RemotingException leave this method uncaught. Server and
+                // channel are null when Connect never got so far.
+                if (server != null)
+                    server.DetachClient(this);
             }
             catch (RemotingException e)
             {
@@ -387,7 +387,8 @@ namespace Cyteren4SFDCBridge
 
             try
             {
-                ChannelServices.UnregisterChannel(ipcChannel);
+                if (ipcChannel != null)
+                    ChannelServices.UnregisterChannel(ipcChannel);
                 // Cleared only after a successful unregistration; the next Connect then registers
                 // a fresh channel.
                 ipcChannel = null;
@@ -411,7 +412,11 @@ namespace Cyteren4SFDCBridge
             // An empty phone id is passed through to the server unchanged.
             String phoneId = "";
 
-            if (numbertocall != null && numbertocall != "")
+            if (server == null)
+            {
+                LogText(LOGLEVEL_HIGH, "PlaceCall: Not connected.");
+            }
+            else if (numbertocall != null && numbertocall != "")
             {
                 try
                 {
@@ -443,14 +448,18 @@ namespace Cyteren4SFDCBridge
                 LogText(LOGLEVEL_MED, "PlaceCall: No phone number has been given.");
             }
 
-            // An empty string means no call was placed, whether the number was missing or the
-            // server failed.
+            // An empty string means no call was placed, whether the number was missing, the bridge
+            // never connected or the server failed.
             return "";
         }
 
         public bool HangupCall(String callId)
         {
-            if (callId != null && callId != "")
+            if (server == null)
+            {
+                LogText(LOGLEVEL_HIGH, "HangupCall: Not connected.");
+            }
+            else if (callId != null && callId != "")
             {
                 try
                 {
@@ -479,8 +488,8 @@ namespace Cyteren4SFDCBridge
                 LogText(LOGLEVEL_MED, "HangupCall: No call has been selected.");
             }
 
-            // False means either that no call id was given or that the server could not be
-            // reached.
+            // False means that no call id was given, that the bridge never connected or that the
+            // server could not be reached.
             return false;
         }
 

@@ -415,6 +415,7 @@ namespace RaldaTix
             // background.
             Brush b = new LinearGradientBrush(this.ClientRectangle, c1, c2, LinearGradientMode.ForwardDiagonal);
             e.Graphics.FillRectangle(b, this.ClientRectangle);
+            b.Dispose();
         }
 
 
@@ -572,12 +573,17 @@ namespace RaldaTix
 
                 try
                 {
+                    // The replaced image is released, so its file is no longer held open.
+                    Image oldImage = pictureBoxImg.BackgroundImage;
                     pictureBoxImg.BackgroundImage = Image.FromFile(textBoxImg.Text);
+                    if (oldImage != null)
+                        oldImage.Dispose();
                 }
                 catch (Exception)
                 {
                 }
             }
+            openFileDlg.Dispose();
         }
 
         /// <summary>

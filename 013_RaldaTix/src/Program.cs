@@ -33,7 +33,7 @@ namespace RaldaTix
             string folder = "";
             string[] files = null;
 
-            if (System.Threading.Thread.CurrentThread.CurrentUICulture.Name.Substring(0, 2).ToLower() == "de")
+            if (System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName == "de")
                 german = true;
 
             if (args.Length == 0)
@@ -122,6 +122,9 @@ namespace RaldaTix
                 Application.Run(new PluginSettings(printerName));
                 return;
             }
+
+            if (files == null)
+                return;
 
             string docPath = files[0];
             string txtPath = docPath.Substring(0, docPath.Length - System.IO.Path.GetExtension(docPath).Length) + ".txt";
@@ -266,7 +269,7 @@ namespace RaldaTix
                 System.Security.Principal.IIdentity identity = principal.Identity;
                 IDictionary properties = new System.Collections.Hashtable();
                 properties["name"] = UciServerConstants.ChannelGuidToClient;
-                properties["portName"] = identity.Name.Replace(@"\\", ".") + "@cyteren-fax-printer";
+                properties["portName"] = identity.Name.Replace("\\", ".") + "@cyteren-fax-printer";
                 properties["authorizedGroup"] = currentUser;
                 properties["secure"] = true;
                 properties["connectionTimeout"] = 3000;
@@ -295,9 +298,10 @@ namespace RaldaTix
                     : "Could not connect to CYTEREN WinClient. Please start"
                     + " CYTEREN WinClient and retry printing the fax.");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 result = false;
+                ShowMessage(parent, ex.GetBaseException().Message);
             }
 
             return result;

@@ -15,7 +15,7 @@ namespace FaxPrinter.Tests
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
         // Runs "mono <exe> <args>" as the README starts the programs, on the registry under registryDir.
-        internal static Process Start(string exe, string args, string registryDir)
+        internal static Process Start(string exe, string args, string registryDir, string lang = "en_US.UTF-8")
         {
             ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
             {
@@ -25,13 +25,13 @@ namespace FaxPrinter.Tests
             };
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = registryDir;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            psi.EnvironmentVariables["LANG"] = "en_US.UTF-8";
+            psi.EnvironmentVariables["LANG"] = lang;
             return Process.Start(psi);
         }
 
-        internal static string Run(string exe, string args, string registryDir)
+        internal static string Run(string exe, string args, string registryDir, string lang = "en_US.UTF-8")
         {
-            using (Process p = Start(exe, args, registryDir))
+            using (Process p = Start(exe, args, registryDir, lang))
             {
                 string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
                 Assert.True(p.WaitForExit(120000), exe + " did not exit");
@@ -78,6 +78,17 @@ namespace FaxPrinter.Tests
             Assert.Equal("1", RegValue(registry, def + @"\Destination", "ASCIIOutput"));
             Assert.Equal("A4", RegValue(registry, def + @"\Standard", "PSize"));
             Assert.Equal("1", RegValue(registry, def, "Locked"));
+        }
+
+        [Fact]
+        public void DefaultRunsInTheCLocale()
+        {
+            string registry;
+            string driver = NewDriver(out registry);
+
+            Run(Plugin, "/DEFAULT \"/PRINTER=CYTEREN FAX\"", registry, "C");
+
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(driver), "Plugins", "CYTERENFax.ini")));
         }
 
         [Fact]

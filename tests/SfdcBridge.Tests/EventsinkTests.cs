@@ -115,6 +115,14 @@ namespace SfdcBridge.Tests
         }
 
         [Fact]
+        public void CallStateWithANullValueReachesTheHost()
+        {
+            Eventsink sink = NewSink();
+            sink.ReceiveCallState(new Dictionary<string, object> { { "id", "7" }, { "state", "RINGING" }, { "callerNumber", "0456" }, { "callerName", null } });
+            WaitFor("^Incoming 7 0456 $");
+        }
+
+        [Fact]
         public void NoTrayClientConnectFails()
         {
             Eventsink sink = NewSink();
