@@ -1,10 +1,15 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Cyteren.Integration.Uci.V20;
 using Cyteren.Integration.Uci.V20.Client;
+using Cyteren.Integration.Uci.V20.Server;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -141,6 +146,70 @@ namespace WinClient.Tests
                     Thread.Sleep(200);
                 }
                 Assert.False(File.Exists(txt) || File.Exists(pdf), "the fax files are still there");
+            }
+        }
+
+        /// <summary>Callback objects of programs that hear one kind of state each.</summary>
+        private class CallsOnly : MarshalByRefObject, UciClientCommunicationCall
+        {
+            public void ReceiveCallState(IDictionary<string, object> call) { }
+        }
+
+        private class FaxesOnly : MarshalByRefObject, UciClientCommunicationFax
+        {
+            public void ReceiveFaxState(IDictionary<string, object> fax) { }
+        }
+
+        private class ServiceOnly : MarshalByRefObject, UciClientConnection
+        {
+            public void ReceiveServiceState(bool serviceAvailable) { }
+            public void Reset() { }
+        }
+
+        /// <summary>Attaches the object over an IPC port of its own and closes the port, as a program that ends without detaching.</summary>
+        private static void AttachEnded(MarshalByRefObject program)
+        {
+            var properties = new Hashtable();
+            properties["name"] = "ended";
+            properties["portName"] = "WinClient-Ended-" + Guid.NewGuid().ToString("N");
+            var channel = new IpcChannel(properties, null, new BinaryServerFormatterSinkProvider());
+            ChannelServices.RegisterChannel(channel, false);
+            try
+            {
+                Assert.True(((UciServer)Activator.GetObject(typeof(UciServer), UciServerConstants.IpcUrlForClient)).AttachClient(program));
+            }
+            finally
+            {
+                ChannelServices.UnregisterChannel(channel);
+                channel.StopListening(null);
+            }
+        }
+
+        [Fact]
+        public void ProgramsAttachedAfterAnEndedOneStillReceiveEachState()
+        {
+            string dir = Path.Combine(_tray.ConfigDir, "fax");
+            Directory.CreateDirectory(dir);
+            string txt = Path.Combine(dir, "job.txt"), pdf = Path.Combine(dir, "job.pdf");
+            File.WriteAllText(txt, "Fax\n");
+            File.WriteAllText(pdf, "%PDF-1.4 test\n");
+            AttachEnded(new CallsOnly());
+            AttachEnded(new FaxesOnly());
+            AttachEnded(new ServiceOnly());
+            var client = new Client();
+            using (UciNetProxy proxy = Attach(client))
+            {
+                int after = _tray.Server.LineCount;
+                _tray.Server.WriteLine("ring 0456 Bob");
+                string id = Regex.Match(_tray.Server.WaitForLine("^CALLBACK .* state=RINGING", 30000, after), "id=(\\S+)").Groups[1].Value;
+                client.WaitFor("call " + id + " RINGING");
+
+                string fax = proxy.SendFax("0309876", "", txt, pdf);
+                client.WaitFor("fax " + fax + " " + FaxState.succeed);
+
+                int seen = client.Count;
+                _tray.Server.WriteLine("reset");
+                client.WaitFor("service False", seen);
             }
         }
 

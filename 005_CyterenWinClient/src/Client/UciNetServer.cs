@@ -591,7 +591,8 @@ namespace Cyteren.WinClient.Client
             {
                 AsyncCallback callback = new AsyncCallback(this.ReceiveServiceStateAsyncCallbackHandler);
 
-                foreach (MarshalByRefObject mbr in _clients.Values)
+                // A copy, since a client that cannot be reached is detached from _clients.
+                foreach (MarshalByRefObject mbr in new List<MarshalByRefObject>(_clients.Values))
                 {
                     if (mbr is UciClientConnection)
                     {
@@ -687,7 +688,8 @@ namespace Cyteren.WinClient.Client
 	        {
 	            AsyncCallback callback = new AsyncCallback(this.ReceiveCallStateAsyncCallbackHandler);
 
-	            foreach (MarshalByRefObject mbr in _clients.Values)
+	            // A copy, since a client that cannot be reached is detached from _clients.
+	            foreach (MarshalByRefObject mbr in new List<MarshalByRefObject>(_clients.Values))
 	            {
 	                if (mbr is UciClientCommunicationCall)
 	                {
@@ -735,7 +737,8 @@ namespace Cyteren.WinClient.Client
             {
                 AsyncCallback callback = new AsyncCallback(this.ReceiveFaxStateAsyncCallbackHandler);
 
-                foreach (MarshalByRefObject mbr in _clients.Values)
+                // A copy, since a client that cannot be reached is detached from _clients.
+                foreach (MarshalByRefObject mbr in new List<MarshalByRefObject>(_clients.Values))
                 {
                     if (mbr is UciClientCommunicationFax)
                     {
