@@ -161,6 +161,12 @@ namespace WinClient.Tests
                 _session.Manager.Connect();
                 _session.WaitFor("error " + Errors.LogginPassword, after);
                 Assert.False(_session.Manager.Authenticated);
+                // Once the connect's transition is over, the client without reconnect stays where
+                // DisconnectState hands it over.
+                lock (typeof(UcpManager).BaseType.GetField("_transition", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_session.Manager))
+                {
+                    Assert.Equal(ClientState.Init, _session.Manager.State.Current);
+                }
                 Assert.Throws<UciOutOfServiceException>(() => _session.Manager.PlaceCall("0301234", "", ""));
             }
             finally

@@ -63,24 +63,24 @@ namespace Cyteren.WinClient.StateMashine.States
                             }
                             else
                                 // on Error --> Goto Error State
-                                context.State = new ErrorState(context, _error);
+                                new ErrorState(context, _error);
                         }
                         else
                             // on Error --> Goto Error State
-                            context.State = new ErrorState(context, _error);
+                            new ErrorState(context, _error);
                     }
                     else
                         // on Error --> Goto Error State
-                        context.State = new ErrorState(context, _error);
+                        new ErrorState(context, _error);
                 }
                 else
                     // on Error --> Goto Error State
-                    context.State = new ErrorState(context, _error);
+                    new ErrorState(context, _error);
             }
             catch (XmppXmlRpcException e)
             {
                 log.Error("ERROR: ", e);
-                context.State = new ErrorState(context, Errors.Xmpp);
+                new ErrorState(context, Errors.Xmpp);
             }
         }
 

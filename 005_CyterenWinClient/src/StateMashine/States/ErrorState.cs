@@ -21,14 +21,14 @@ namespace Cyteren.WinClient.StateMashine.States
             context.OnError(error);
             if (context.AutoReconnect && !context.FirstStart)
             {
-                // DisconnectState is set before ReconnectState, so reconnect always starts from a
+                // DisconnectState runs before ReconnectState, so reconnect always starts from a
                 // disconnected state.
-                context.State = new DisconnectState(context);
-                context.State = new ReconnectState(context);
+                new DisconnectState(context);
+                new ReconnectState(context);
             }
             else
             {
-                context.State = new DisconnectState(context);
+                new DisconnectState(context);
             }
         }
 
