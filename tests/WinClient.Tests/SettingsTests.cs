@@ -94,6 +94,16 @@ namespace WinClient.Tests
             Assert.False(loaded.Changed);
         }
 
+        [Fact]
+        public void StoredPortWithEncryptionIsKept()
+        {
+            _settings.SrvSettings.EncryptMode = ServerSettings.EncryptionMode.TLS;
+            _settings.SrvSettings.ServerPort = 5333;
+            _dialog.LoadSettings(_settings.MainSettings);
+            _dialog.ApplySettings();
+            Assert.Equal(5333, _settings.SrvSettings.ServerPort);
+        }
+
         [Theory]
         [InlineData("", "bob", "5222", "Forms_SettingsDialog_Invalid_ServerAddress")]
         [InlineData("pbx", "", "5222", "Forms_SettingsDialog_Invalid_LoginId")]

@@ -21,7 +21,8 @@ namespace Cyteren.WinClient.Forms
 
         /// <summary>
         /// Set only while LoadSettings copies values into the controls, so the save-password
-        /// warning in chkBoxSavePW_CheckedChanged is not shown for values that were already stored.
+        /// warning in chkBoxSavePW_CheckedChanged is not shown for values that were already stored
+        /// and chkBoxEncryption_CheckedChanged keeps the stored port.
         /// </summary>
         private bool m_Loading;
 
@@ -313,10 +314,14 @@ namespace Cyteren.WinClient.Forms
         private void chkBoxEncryption_CheckedChanged(object sender, EventArgs e)
         {
             bool encrypt = this.chkBoxEncryption.Checked;
+            if (this.m_Loading)
+            {
+                return;
+            }
             if (encrypt)
             {
-                // Every toggle overwrites whatever port is in the box. 5223 is used with
-                // encryption and 5222 without. InvariantCulture keeps the digits in the form
+                // Every toggle by the user overwrites whatever port is in the box. 5223 is used
+                // with encryption and 5222 without. InvariantCulture keeps the digits in the form
                 // Convert.ToInt32 parses.
                 this.txtBoxServerPort.Text = 5223.ToString(CultureInfo.InvariantCulture);
             }
