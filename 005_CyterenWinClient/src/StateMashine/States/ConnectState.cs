@@ -142,7 +142,8 @@ namespace Cyteren.WinClient.StateMashine.States
             log.Info("Received Connection Server Data from Network Host");
             log.Info("Xmpp Connection Established");
 
-            return Errors.NotSet;
+            // NotSet, unless the socket error handler recorded an error while connecting.
+            return _error;
         }
 
         private void XmppConnection_SocketErrorEvent(object sender, EventArgs e)
