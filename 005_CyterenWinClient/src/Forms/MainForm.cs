@@ -97,7 +97,7 @@ namespace Cyteren.WinClient.Forms
         /// </summary>
         public void SetDisconnectToolstripMenuItem(bool b)
         {
-            if ( trayContextMenu.InvokeRequired )
+            if ( InvokeRequired )
             { //diese Methode muss von dem UI-Thread ausgeführt werden, also an ihn deligieren
                 SetDisconnectToolstripMenuItemDelegate cb = new SetDisconnectToolstripMenuItemDelegate(SetDisconnectToolstripMenuItem);
                 Invoke(cb, new object[] { b });
@@ -110,7 +110,7 @@ namespace Cyteren.WinClient.Forms
         
         public void SetConnectToolstripMenuItem(bool b)
         {
-            if (trayContextMenu.InvokeRequired)
+            if (InvokeRequired)
             { //diese Methode muss von dem UI-Thread ausgeführt werden, also an ihn deligieren
                 SetConnectToolstripMenuItemDelegate cb = new SetConnectToolstripMenuItemDelegate(SetConnectToolstripMenuItem);
                 Invoke(cb, new object[] { b });
@@ -124,7 +124,7 @@ namespace Cyteren.WinClient.Forms
         
         public void SetQuickDialToolstripMenuItem(bool b)
         {
-            if (trayContextMenu.InvokeRequired)
+            if (InvokeRequired)
             { //diese Methode muss von dem UI-Thread ausgeführt werden, also an ihn deligieren
                 SetQuickDialToolstripMenuItemDelegate cb = new SetQuickDialToolstripMenuItemDelegate(SetQuickDialToolstripMenuItem);
                 Invoke(cb, new object[] { b });
@@ -137,7 +137,7 @@ namespace Cyteren.WinClient.Forms
         
         public void SetCallListToolstripMenuItem(bool b)
         {
-            if (trayContextMenu.InvokeRequired)
+            if (InvokeRequired)
             { //diese Methode muss von dem UI-Thread ausgeführt werden, also an ihn deligieren
                 SetCallListToolstripMenuItemDelegate cb = new SetCallListToolstripMenuItemDelegate(SetCallListToolstripMenuItem);
                 Invoke(cb, new object[] { b });
@@ -853,9 +853,9 @@ namespace Cyteren.WinClient.Forms
         {
             if (m_dialing) { return; }
             
-            // Enter arrives as '\r'. Setting Handled keeps the key from being processed further by
-            // the text box.
-            if (e.KeyChar == '\r')  // Eingabetaste gedrückt?
+            // Enter arrives as '\r'; with an empty box it is ignored, as in the menu click. Setting
+            // Handled keeps the key from being processed further by the text box.
+            if (e.KeyChar == '\r' && !string.IsNullOrEmpty(quickDialToolStripTextBox.Text))  // Eingabetaste gedrückt?
             {
                 m_dialing = true;
 

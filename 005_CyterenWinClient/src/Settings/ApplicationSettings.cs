@@ -94,9 +94,9 @@ namespace Cyteren.WinClient.Settings
 
                 StreamWriter oWriter = null;
                 XmlSerializer xmlSer = null;
-                // Saving only reads the settings, so it takes the reader lock. LoadFromFile takes
-                // the writer lock because it replaces them.
-                m_RWLock.AcquireReaderLock(-1);
+                // Saving writes the file and clears the Changed flags, so it takes the writer lock,
+                // as LoadFromFile does.
+                m_RWLock.AcquireWriterLock(-1);
                 Type[] subTypes;
                 try
                 {
@@ -122,7 +122,7 @@ namespace Cyteren.WinClient.Settings
                     {
                         oWriter.Close();
                     }
-                    m_RWLock.ReleaseReaderLock();
+                    m_RWLock.ReleaseWriterLock();
                 }
             }
             return saved;

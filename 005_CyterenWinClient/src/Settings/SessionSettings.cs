@@ -130,6 +130,17 @@ namespace Cyteren.WinClient.Settings
             {
                 log.Error("ERROR ", err);
             }
+            finally
+            {
+                if (result != null)
+                {
+                    result.Dispose();
+                }
+                if (searcher != null)
+                {
+                    searcher.Dispose();
+                }
+            }
             return mac;
 
         }
