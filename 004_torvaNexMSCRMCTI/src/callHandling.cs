@@ -301,7 +301,7 @@ namespace torvaNex.MSCRM.CTI
                 else
                 {
                     // dateibasierte config
-                    System.IO.FileStream fs = new System.IO.FileStream(tmpPath, System.IO.FileMode.Open);
+                    System.IO.FileStream fs = new System.IO.FileStream(tmpPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                     try
                     {
                         System.IO.StreamReader tmpReader = new System.IO.StreamReader(fs);
@@ -395,6 +395,8 @@ namespace torvaNex.MSCRM.CTI
                     CyterenCalls = new cyterenClient();
                     if (CyterenCalls.AttachClient())
                         CyterenCalls.myCyterenEvent += new CallDelegate(Calls_CallEvent);
+                    else
+                        RetVar = false;
                 }
                 catch (Exception Exc)
                 {
@@ -540,21 +542,23 @@ namespace torvaNex.MSCRM.CTI
         }
 
         /// <summary>
-        /// Ignores repeated events with the same state and the same number. The number is stored
-        /// before each action runs, because showNotifier and createCRMActivity read it from the
-        /// call object.
+        /// Ignores repeated events with the same state and the same number, compared as stored:
+        /// without the trunk prefix, and an empty number on InProgress or Disconnected keeps the
+        /// stored one. The number is stored before each action runs, because showNotifier and
+        /// createCRMActivity read it from the call object.
         /// </summary>
         private void Calls_CallEvent(torvanexCallState CallInfo, String CallNumber)
         {
-            if (CallInfo != thisTorvaNexCtiCall.ActualCallState || thisTorvaNexCtiCall.TelephoneNumber != CallNumber)
+            // Strips the trunk prefix, e.g. with prefix "0" the number "0123" becomes "123".
+            // With an empty prefix, StartsWith is always true and Remove of 0 characters
+            // leaves the number unchanged.
+            if (CallNumber.StartsWith(firstNumberToDial))
             {
-                // Strips the trunk prefix, e.g. with prefix "0" the number "0123" becomes "123".
-                // With an empty prefix, StartsWith is always true and Remove of 0 characters
-                // leaves the number unchanged.
-                if (CallNumber.StartsWith(firstNumberToDial))
-                {
-                    CallNumber = CallNumber.Remove(0, firstNumberToDial.Length);
-                }
+                CallNumber = CallNumber.Remove(0, firstNumberToDial.Length);
+            }
+            if (CallInfo != thisTorvaNexCtiCall.ActualCallState || (thisTorvaNexCtiCall.TelephoneNumber != CallNumber
+                && (CallNumber != "" || CallInfo == torvanexCallState.Incoming || CallInfo == torvanexCallState.Outgoing)))
+            {
                 switch (CallInfo)
                 {
                     case torvanexCallState.Disconnected:

@@ -264,8 +264,9 @@ namespace torvaNex.MSCRM.CTI
         /// <param name="e"></param>
         private void lstCaller_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // A null message leaves the previous info text in place.
-            if (((thisListBoxItem)this.lstCaller.Items[this.lstCaller.SelectedIndex]).message != null)
+            // No selection (e.g. while the list is cleared) or a null message leaves the previous
+            // info text in place.
+            if (this.lstCaller.SelectedIndex >= 0 && ((thisListBoxItem)this.lstCaller.Items[this.lstCaller.SelectedIndex]).message != null)
             {
                 lblInfoText.Text = ((thisListBoxItem)this.lstCaller.Items[this.lstCaller.SelectedIndex]).message;
             }
@@ -418,12 +419,17 @@ namespace torvaNex.MSCRM.CTI
         private void frmMultiNotification_MouseLeave(object sender, EventArgs e)
         {
             this.Cursor = Cursors.Default;
+            // A mouse right of (below) the form's middle dragged the right (bottom) edge, which then
+            // ends at the cursor; otherwise the left (top) edge was dragged.
+            Point mouseInForm = this.PointToClient(Control.MousePosition);
             if (allowResizingX)
-                this.Width = (Screen.PrimaryScreen.WorkingArea.Width) - Control.MousePosition.X - positionXModifier;
+                this.Width = mouseInForm.X > this.Width / 2 ? mouseInForm.X
+                    : (Screen.PrimaryScreen.WorkingArea.Width) - Control.MousePosition.X - positionXModifier;
             if (allowResizingY)
-                this.Height = (Screen.PrimaryScreen.WorkingArea.Height) - Control.MousePosition.Y - positionYModifier;
+                this.Height = mouseInForm.Y > this.Height / 2 ? mouseInForm.Y
+                    : (Screen.PrimaryScreen.WorkingArea.Height) - Control.MousePosition.Y - positionYModifier;
             // Re-anchors to the bottom right with the new size, e.g. x = 1920 − 400 − 20 = 1500,
-            // so the left edge lands at the cursor.
+            // so after a left-edge drag the left edge lands at the cursor.
             if (allowResizingX || allowResizingY)
                 this.SetBounds((Screen.PrimaryScreen.WorkingArea.Width) - this.Size.Width - positionXModifier,
                                 (Screen.PrimaryScreen.WorkingArea.Height) - this.Size.Height - positionYModifier,

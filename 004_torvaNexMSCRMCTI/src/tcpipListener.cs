@@ -48,6 +48,7 @@ namespace torvaNex.MSCRM.CTI
 
                     xmldata = null;
                     Boolean xmlDataIsComming = false;
+                    string receivedData = "";
 
                     NetworkStream stream = client.GetStream();
 
@@ -56,16 +57,16 @@ namespace torvaNex.MSCRM.CTI
                     try
                     {
                         // Each read is at most 256 bytes, so a request can span several reads; the
-                        // loop ends when the peer closes the stream or when the closing tag has
-                        // arrived.
+                        // text read so far is decoded and searched as a whole each time. The loop
+                        // ends when the peer closes the stream or when the closing tag has arrived.
                         while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
                         {
                             string receivedString = "";
 
                             // Bytes are decoded as ASCII, so non-ASCII characters in a chunk come
                             // out as question marks before any XML parsing.
-                            receivedString = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
-                            receivedString = Uri.UnescapeDataString(receivedString);
+                            receivedData += System.Text.Encoding.ASCII.GetString(bytes, 0, i);
+                            receivedString = Uri.UnescapeDataString(receivedData);
                             Console.WriteLine("Received: {0}", receivedString);
 
                             Int32 xmlStart = -1;
@@ -79,9 +80,9 @@ namespace torvaNex.MSCRM.CTI
                                 xmlStart = receivedString.IndexOf("<?xml version='1.0' encoding='utf-8'?>");
                             }
 
-                            // Appending happens before the header check, so a chunk holding a new
-                            // header is first appended and then replaced by the substring from
-                            // that header.
+                            // Appending happens before the header check; the text read so far
+                            // holds the header once it has come, so the appended text is then
+                            // replaced by the substring from that header.
                             if (xmlDataIsComming)
                             {
                                 xmldata += receivedString;
@@ -89,9 +90,8 @@ namespace torvaNex.MSCRM.CTI
 
                             if (xmlStart >= 0)
                             {
-                                // A later header restarts the buffer, so only the text from the
-                                // last header onward is kept; anything before the header in the
-                                // same chunk is dropped.
+                                // Only the text from the header onward is kept; anything before
+                                // the header is dropped.
                                 xmldata = receivedString.Substring(xmlStart);
                                 xmlDataIsComming = true;
                             }
@@ -125,7 +125,16 @@ namespace torvaNex.MSCRM.CTI
                         // With no resolver, external DTDs and entities are not fetched while
                         // loading.
                         mDIdocument.XmlResolver = null;
-                        mDIdocument.LoadXml(xmldata);
+                        try
+                        {
+                            mDIdocument.LoadXml(xmldata);
+                        }
+                        catch (XmlException e)
+                        {
+                            // A request that is not well-formed is dropped; the listener serves on.
+                            myLogging.LogError(e);
+                            continue;
+                        }
 
                         XmlNode tmpNode = mDIdocument.SelectSingleNode("/PlaceACall/Number");
                         if (tmpNode != null)

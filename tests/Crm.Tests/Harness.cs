@@ -58,6 +58,13 @@ namespace Crm.Tests
             }
         }
 
+        /// <summary>Number of lines printed so far that match the pattern.</summary>
+        public int Count(string pattern)
+        {
+            lock (lines)
+                return lines.Count(l => Regex.IsMatch(l, pattern));
+        }
+
         public static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
@@ -93,13 +100,16 @@ namespace Crm.Tests
         private readonly Thread ui;
         private Form control;
 
-        /// <summary>Writes config.xml (server, phone source, port, prefix "0" and the settings set to true) and runs the six start steps.</summary>
+        /// <summary>Writes config.xml (server, phone source, port, prefix "0" and the settings set to true, or "Tag=value") and runs the six start steps.</summary>
         public Notifier(string server, bool useTapi, params string[] trueSettings)
         {
             string xml = "<MsCrm40Server>" + server + "</MsCrm40Server><MsCrm40Org>sampleorg</MsCrm40Org><UseTAPI>" + (useTapi ? "true" : "false")
                 + "</UseTAPI><LocalServerPort>" + Port + "</LocalServerPort><FirstNumberToDial>0</FirstNumberToDial><MissedPrefix>VERPASST: </MissedPrefix>";
             foreach (string setting in trueSettings)
-                xml += "<" + setting + ">true</" + setting + ">";
+            {
+                string[] tagValue = (setting + "=true").Split('=');
+                xml += "<" + tagValue[0] + ">" + tagValue[1] + "</" + tagValue[0] + ">";
+            }
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><torvaNexMSCRMCTI>" + xml + "</torvaNexMSCRMCTI>");
             Environment.SetEnvironmentVariable("TAPI3LIB_LINE_FILE", LineFile);
             File.WriteAllText(LineFile, "");
@@ -131,14 +141,17 @@ namespace Crm.Tests
             File.AppendAllText(LineFile, command + "\n");
         }
 
-        /// <summary>Sends a request to the click-to-dial listener as a browser would (percent-encoded).</summary>
-        public void RequestDial(string number)
+        /// <summary>Sends a request to the click-to-dial listener as a browser would (percent-encoded); the first
+        /// firstPart bytes, when given, in a packet of their own.</summary>
+        public void RequestDial(string number, int firstPart = 0)
         {
             string path = Uri.EscapeDataString("<?xml version=\"1.0\" encoding=\"utf-8\"?><PlaceACall><Number>" + number + "</Number></PlaceACall>");
             using (TcpClient client = new TcpClient("127.0.0.1", Port))
             {
                 byte[] request = System.Text.Encoding.ASCII.GetBytes("GET /" + path + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
-                client.GetStream().Write(request, 0, request.Length);
+                client.GetStream().Write(request, 0, firstPart);
+                Thread.Sleep(firstPart > 0 ? 500 : 0);
+                client.GetStream().Write(request, firstPart, request.Length - firstPart);
                 client.GetStream().ReadByte();
             }
         }
