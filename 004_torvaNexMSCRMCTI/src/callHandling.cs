@@ -75,9 +75,9 @@ namespace torvaNex.MSCRM.CTI
         #region initialisierung
 
         /// <summary>
-        /// Returned by initSteps for progress display, but initializeCallHandling counts up to 6.
+        /// Returned by initSteps for progress display; initializeCallHandling counts up to 6.
         /// </summary>
-        int _initSteps = 5;
+        int _initSteps = 6;
 
         torvaNexCtiCall thisTorvaNexCtiCall;
         int _currentInitStep = 0;

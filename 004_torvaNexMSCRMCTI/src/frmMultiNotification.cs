@@ -340,9 +340,9 @@ namespace torvaNex.MSCRM.CTI
         {
             TimeSpan span = new TimeSpan();
             span = DateTime.Now - CallStartTime;
-            // TimeSpan.ToString gives "hh:mm:ss" plus an optional fraction; the first 8 characters
-            // keep hh:mm:ss, e.g. "00:01:05.1234567" becomes "00:01:05".
-            this.lblDauerFullTime.Text = span.ToString().Substring(0, 8);
+            // Whole hours, then minutes and seconds, e.g. 00:01:05.1234567 shows as "00:01:05" and
+            // 1.02:03:04 as "26:03:04".
+            this.lblDauerFullTime.Text = ((int)span.TotalHours).ToString("00") + span.ToString(@"\:mm\:ss");
         }
 
         /// <summary>
@@ -355,8 +355,8 @@ namespace torvaNex.MSCRM.CTI
             allowResizingX = false;
             allowResizingY = false;
 
-            // Within 5 px of the left or right edge, width is resizable; the top corners also
-            // allow height; any other position allows only height.
+            // Within 5 px of the left or right edge, width is resizable; the top and bottom corners
+            // also allow height; any other position allows only height.
             if (e.Location.X < 5)
                 if (e.Location.Y < 5)
                 {
@@ -364,7 +364,7 @@ namespace torvaNex.MSCRM.CTI
                     allowResizingX = true;
                     allowResizingY = true;
                 }
-                else if (e.Location.Y > this.Height)
+                else if (e.Location.Y > this.Height - 5)
                 {
                     this.Cursor = Cursors.SizeNWSE;
                     allowResizingX = true;
@@ -383,7 +383,7 @@ namespace torvaNex.MSCRM.CTI
                     allowResizingX = true;
                     allowResizingY = true;
                 }
-                else if (e.Location.Y > this.Height)
+                else if (e.Location.Y > this.Height - 5)
                 {
                     this.Cursor = Cursors.SizeNESW;
                     allowResizingX = true;

@@ -180,6 +180,9 @@ namespace torvaNex.MSCRM.CTI
         /// </summary>
         private void underlineLabels(bool bUnterline)
         {
+            // Only a change of state makes new fonts; the move events repeat the same state.
+            if (lblSubject.Font.Underline == bUnterline)
+                return;
             if ( bUnterline )
             {
                 this.lblSubject.Font = new Font(lblSubject.Font, FontStyle.Bold | FontStyle.Underline);
@@ -325,10 +328,9 @@ namespace torvaNex.MSCRM.CTI
         {
             System.TimeSpan diffResult = new System.TimeSpan();
             diffResult = System.DateTime.Now - CallStartTime;
-            // TimeSpan.ToString() gives "hh:mm:ss" and appends ".fffffff" only when there are
-            // fractional seconds, so the first 8 characters keep whole seconds. For example,
-            // 00:01:05.1234567 shows as "00:01:05".
-            lblDauerFullTime.Text = diffResult.ToString().Substring(0, 8);
+            // Whole hours, then minutes and seconds. For example, 00:01:05.1234567 shows as
+            // "00:01:05" and 1.02:03:04 as "26:03:04".
+            lblDauerFullTime.Text = ((int)diffResult.TotalHours).ToString("00") + diffResult.ToString(@"\:mm\:ss");
         }
 
         private void lblInfoText_MouseMove(object sender, MouseEventArgs e)

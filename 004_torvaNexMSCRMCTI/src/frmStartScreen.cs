@@ -43,8 +43,8 @@ namespace torvaNex.MSCRM.CTI
                 myCallHandling = new callHandling();
                 // Subscribe before initializeCallHandling so no step change is missed.
                 myCallHandling.thisStepChanged += new StepChangeEvent(myCallHandling_thisStepChanged);
-                // Integer division, e.g. 307 / 4 steps = 76 px per step, so the last step reaches
-                // 304 px, not 307.
+                // Integer division, e.g. 307 / 6 steps = 51 px per step, so the last step reaches
+                // 306 px, not 307.
                 this.StepWidth = PanelProgressMaxLength / this.myCallHandling.initSteps;
                 myCallHandling.initializeCallHandling();
             }
@@ -106,7 +106,7 @@ namespace torvaNex.MSCRM.CTI
             if (this.InvokeRequired)
             {
                 ProgressBarMover p = new ProgressBarMover(changeProgress);
-                // Step number times StepWidth gives the bar width, e.g. step 2 × 76 = 152 px.
+                // Step number times StepWidth gives the bar width, e.g. step 2 × 51 = 102 px.
                 object[] objs = { myCallHandling.currentInitStep * StepWidth };
                 this.Invoke(p, objs);
             }
@@ -148,6 +148,7 @@ namespace torvaNex.MSCRM.CTI
         {
             this.Konfiguration = new frmConfiguration();
             DialogResult result = this.Konfiguration.ShowDialog();
+            this.Konfiguration.Dispose();
 
             // The link is rebuilt only when the dialog returns OK.
             if (result == DialogResult.OK)

@@ -110,8 +110,9 @@ namespace torvaNex.MSCRM.CTI
                             }
                         }
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        myLogging.LogError(e);
                     }
 
                     client.Close();
