@@ -2,7 +2,7 @@
 // the current DISPLAY, so run the tests with .ci/desktop) logged in to a telephony stand-in.
 // Link it together with UcpServerProcess.cs:
 //   <Compile Include="..\Shared\UcpServerProcess.cs" />  <Compile Include="..\Shared\TrayClientProcess.cs" />
-// and reference 005_CyterenWinClient\CYTEREN-WinClient.csproj and stubs\UcpServer\UcpServer.csproj
+// and reference Cyteren.WinClient\CYTEREN-WinClient.csproj and stubs\UcpServer\UcpServer.csproj
 // (both exes land beside the test assembly). Only one tray client can serve UCI per user: add
 // [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)] to the test project.
 //
