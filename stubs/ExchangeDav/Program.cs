@@ -1,4 +1,4 @@
-// Stand-in for the Exchange 2000/2003 WebDAV public store that 006_CyterenMSExchange (WebDAV.cs,
+// Stand-in for the Exchange 2000/2003 WebDAV public store that Cyteren.MS.Exchange (WebDAV.cs,
 // WebDAVContact.cs) talks to. It answers SEARCH (direct subfolders or items of a folder, with the
 // selected properties and the WHERE comparisons on string values applied), PROPPATCH (creates or
 // updates an item, or sets a folder's properties), MKCOL and DELETE on http://127.0.0.1:<port>/.
