@@ -55,7 +55,7 @@ namespace torvaNex.Library.Configuration
 				// binds to each parent, so SelectSingleNode returns the first match in document
 				// order. No match gives null, and the resulting exception is logged and ""
 				// returned.
-				ElementValue = this.thisXMLDocument.SelectSingleNode("//"+ElementName+"[1]").InnerXml.ToString();
+				ElementValue = this.thisXMLDocument.SelectSingleNode("//"+ElementName+"[1]").InnerXml;
 			}
 			catch(Exception ex)
 			{
@@ -82,7 +82,7 @@ namespace torvaNex.Library.Configuration
 					// InnerXml returns markup, so "<a>x<b/></a>" yields "x<b/>", not just the
 					// text.
 					ElementValues[i] = "";
-					ElementValues[i] = thisList[i].InnerXml.ToString();
+					ElementValues[i] = thisList[i].InnerXml;
 				}
 			}
 			catch(Exception ex)
@@ -105,7 +105,7 @@ namespace torvaNex.Library.Configuration
 				// Only the first match in document order is used; further matches are ignored.
 				if (thisList.Count>0)
 				{	
-					ElementValue = thisList[0].InnerXml.ToString();
+					ElementValue = thisList[0].InnerXml;
 				}
 			}
 			catch(Exception ex)
@@ -281,7 +281,7 @@ namespace torvaNex.Library.Configuration
 				for (int i=0; i<thisList.Count; i++)
 				{	
 					ElementValues[i] = "";
-					ElementValues[i] = thisList[i].InnerXml.ToString();
+					ElementValues[i] = thisList[i].InnerXml;
 				}
 			}
 			catch(Exception ex)
