@@ -228,9 +228,9 @@ namespace torvaNex.Library.Configuration
 			if (thisList.Count > 0 && thisList[0].ParentNode != null)
 			{
 				XmlNode newNode = this.thisXMLDocument.CreateNode(XmlNodeType.Element, ElementTagName, null);
-				XmlAttribute attIDAtt = this.thisXMLDocument.CreateAttribute(AttributeName);
-				attIDAtt.Value = AttributeValue;
-				newNode.Attributes.Append(attIDAtt);
+				XmlAttribute newAttribute = this.thisXMLDocument.CreateAttribute(AttributeName);
+				newAttribute.Value = AttributeValue;
+				newNode.Attributes.Append(newAttribute);
 				thisList[0].AppendChild(newNode);
 				this.thisXMLDocument.Save(this._XMLPath);
 			}
