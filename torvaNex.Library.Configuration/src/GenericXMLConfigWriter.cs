@@ -191,8 +191,7 @@ namespace torvaNex.Library.Configuration
 			// namespace.
 			newNode = this.thisXMLDocument.CreateNode(XmlNodeType.Element,ElementTagName, null);
 			newNode.InnerXml=ElementInnerXML;
-			XmlNode doc = this.thisXMLDocument.DocumentElement;
-			doc.AppendChild(newNode);
+			this.thisXMLDocument.DocumentElement.AppendChild(newNode);
 			this.thisXMLDocument.Save(this._XMLPath);
 		}
         /// <summary>
