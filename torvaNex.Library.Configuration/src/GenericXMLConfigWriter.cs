@@ -401,10 +401,10 @@ namespace torvaNex.Library.Configuration
         /// <summary>
         /// Lösche das erste Element in der Konfigurationsdatei
         /// </summary>
-        /// <param name="ElementNames">Name des Elementes</param>
-        public void DeleteFirstElement(string ElementNames)
+        /// <param name="ElementName">Name des Elementes</param>
+        public void DeleteFirstElement(string ElementName)
         {
-            XmlNode element = this.thisXMLDocument.SelectSingleNode("//" + ElementNames + "[1]");
+            XmlNode element = this.thisXMLDocument.SelectSingleNode("//" + ElementName + "[1]");
             // Nothing happens when nothing matches. The change is not saved until another method
             // saves.
             if (element != null)
@@ -413,10 +413,10 @@ namespace torvaNex.Library.Configuration
         /// <summary>
         /// Lösche alle Elemente in der Konfigurationsdatei mit Elementnamen
         /// </summary>
-        /// <param name="ElementNames">Name des Elementes</param>
-        public void DeleteAllElements(string ElementNames)
+        /// <param name="ElementName">Name des Elementes</param>
+        public void DeleteAllElements(string ElementName)
         {
-            XmlNodeList thislist = this.thisXMLDocument.SelectNodes("//" + ElementNames);
+            XmlNodeList thislist = this.thisXMLDocument.SelectNodes("//" + ElementName);
             for (int i = 0; i < thislist.Count; i++)
             {
                 // SelectNodes returns a snapshot, so removing while iterating does not skip
