@@ -15,14 +15,14 @@ namespace torvaNex.Library.Helper
 		{
 			//15.09.2004 00:00:00
 			string ret = "";
-			string[] storefux;
-			string[] index = zeit.Split(new char[]{' '});
+			string[] dateParts;
+			string[] dateAndTime = zeit.Split(new char[]{' '});
 			// Expects "dd.MM.yyyy"; fewer than three dot-separated parts or a non-numeric year
 			// throws here, outside the try below.
-			storefux = index[0].Split(new char[]{'.'});
+			dateParts = dateAndTime[0].Split(new char[]{'.'});
 			// Years of 3000 or later yield no date part at all, but the time suffix below is still
 			// appended, e.g. "01.01.3000" gives "T00:00:00".
-			if(int.Parse(storefux[2]) >= 3000 )
+			if(int.Parse(dateParts[2]) >= 3000 )
 			{
 				ret = "";
 			}
@@ -30,23 +30,23 @@ namespace torvaNex.Library.Helper
 			{
 				// Years before 1900 are clamped to 1900 while day and month are kept, so
 				// "15.09.1850 10:00:00" gives "1900/09/15T10:00:00".
-				if(int.Parse(storefux[2]) < 1900)
+				if(int.Parse(dateParts[2]) < 1900)
 				{
-					storefux[2] = "1900";
+					dateParts[2] = "1900";
 				}
 				// Day and month are not padded, so "5.9.2004" gives "2004/9/5" and does not sort
 				// as text.
-				ret = storefux[2] + "/" + storefux[1] + "/" + storefux[0];
+				ret = dateParts[2] + "/" + dateParts[1] + "/" + dateParts[0];
 			}
 			try
 			{
-				if(index.Length > 1)
+				if(dateAndTime.Length > 1)
 				{
 					// Takes exactly the first 8 characters as hh:mm:ss; a shorter time such as
 					// "9:00:00" falls back to midnight.
-					if(index[1].Length >= 8)
+					if(dateAndTime[1].Length >= 8)
 					{
-						ret += "T" + index[1].Substring( 0,8);
+						ret += "T" + dateAndTime[1].Substring( 0,8);
 					}
 					else
 					{
