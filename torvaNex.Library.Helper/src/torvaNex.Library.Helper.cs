@@ -83,8 +83,7 @@ namespace torvaNex.Library.Helper
 
 		public string GetDefaultConfigFilePath()
 		{
-			string path = Helper.GetApplicationPath() + "\\" + Helper.GetDefaultConfigFileName();
-			return path;
+			return Helper.GetApplicationPath() + "\\" + Helper.GetDefaultConfigFileName();
 		}
 
 		public string GetEntityLoaderPath()
