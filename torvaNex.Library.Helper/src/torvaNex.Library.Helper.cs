@@ -214,14 +214,14 @@ namespace torvaNex.Library.Helper
 			// Pruefe Dateiname und Endung
 			if ( logfile.Name.Length == 0)
 			{
-				Console.WriteLine("Der Dateiname '" + logfile.Name.ToString() + "' ist ungültig!");
+				Console.WriteLine("Der Dateiname '" + logfile.Name + "' ist ungültig!");
 				return false;
 			}
 			else
 			{
 				if ( logfile.Extension.Length == 0)
 				{
-					Console.WriteLine("WARNUNG: Der Dateiname '" + logfile.Name.ToString() + "' hat keine Endung und wird daher in der Logfile Liste nicht richtig angezeigt werden!");
+					Console.WriteLine("WARNUNG: Der Dateiname '" + logfile.Name + "' hat keine Endung und wird daher in der Logfile Liste nicht richtig angezeigt werden!");
 				}
 				else
 				{
@@ -229,7 +229,7 @@ namespace torvaNex.Library.Helper
 					// only warn and logging still goes ahead.
 					if ( logfile.Extension.IndexOf(".log") < 0)
 					{
-						Console.WriteLine("WARNUNG: Der Dateiname '" + logfile.Name.ToString() + "' hat die Endung '" + logfile.Extension + "' und wird daher in der Logfile Liste nicht richtig angezeigt werden!");
+						Console.WriteLine("WARNUNG: Der Dateiname '" + logfile.Name + "' hat die Endung '" + logfile.Extension + "' und wird daher in der Logfile Liste nicht richtig angezeigt werden!");
 					}
 				}
 			}
