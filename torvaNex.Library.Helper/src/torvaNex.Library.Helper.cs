@@ -282,9 +282,9 @@ namespace torvaNex.Library.Helper
 			// The colour of the top-left pixel is taken as the background, and every pixel of
 			// exactly that colour is replaced.
 			Color remove = myBitmap.GetPixel(0,0);
-			for(int width = 0; width < myBitmap.Width;width++)
-				for(int height = 0; height < myBitmap.Height;height++)
-					if(myBitmap.GetPixel(width,height) == remove) myBitmap.SetPixel(width,height,myColor);
+			for(int x = 0; x < myBitmap.Width;x++)
+				for(int y = 0; y < myBitmap.Height;y++)
+					if(myBitmap.GetPixel(x,y) == remove) myBitmap.SetPixel(x,y,myColor);
 			// The bitmap passed in is changed in place and the same instance is returned.
 			return myBitmap;
 		}
