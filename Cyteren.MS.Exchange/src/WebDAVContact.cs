@@ -284,8 +284,8 @@ namespace Cyteren.MS.Exchange
 		public string EntryId {
 			get {
 				string entryId = GetDavProperty("proptag:xfff0102");
-				byte[] eids = System.Convert.FromBase64String(entryId);
-				entryId = BitConverter.ToString(eids);
+				byte[] entryIdBytes = System.Convert.FromBase64String(entryId);
+				entryId = BitConverter.ToString(entryIdBytes);
 				entryId = entryId.Replace("-", "");
 				return entryId;
 			}
@@ -344,10 +344,10 @@ namespace Cyteren.MS.Exchange
 					// The XPath is "descendant::" plus the prefixed key, so the namespace manager
 					// passed to the constructor must define every prefix used here (contact,
 					// custom, webdav, proptag).
-					XmlNode tel_privat = _contactNode.SelectSingleNode("descendant::" + davKey, _xmlNsManager);
-					if (tel_privat != null)
+					XmlNode propertyNode = _contactNode.SelectSingleNode("descendant::" + davKey, _xmlNsManager);
+					if (propertyNode != null)
 					{
-						value = tel_privat.InnerText;
+						value = propertyNode.InnerText;
 					}
 				}
 				catch (Exception e)
