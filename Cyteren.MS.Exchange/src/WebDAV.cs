@@ -715,20 +715,20 @@ namespace Cyteren.MS.Exchange
                 responseStream.Close();
                 WebDAVhttpWebResponse.Close();
 
-                XmlNodeList HrefNodes = ResponseXmlDoc.SelectNodes("//webdav:displayname", XmlNsManager);
+                XmlNodeList DisplayNameNodes = ResponseXmlDoc.SelectNodes("//webdav:displayname", XmlNsManager);
 
                 List<string> ret = new List<string>();
-                foreach (XmlNode Node in HrefNodes)
+                foreach (XmlNode Node in DisplayNameNodes)
                 {
                     ret.Add(Node.InnerText);
                 }
 
                 // Removing duplicates does not change the Contains result; it only shrinks the
                 // list.
-                string[] dublicates = Helpers.RemoveDublicates(ret.ToArray());
+                string[] uniqueNames = Helpers.RemoveDublicates(ret.ToArray());
 
                 ret.Clear();
-                ret.AddRange(dublicates);
+                ret.AddRange(uniqueNames);
 
                 return ret.Contains(folderName);
             }
