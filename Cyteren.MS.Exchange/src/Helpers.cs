@@ -78,7 +78,7 @@ namespace Cyteren.MS.Exchange
                 //Rest, assume no + and no leading 0, e.g. "234/232-23"
                 else
                 {
-                    string tmpNumber = formatedNumber;
+                    string localNumber = formatedNumber;
                     // No trunk prefix, so the local area code is assumed; a leading "0" on
                     // AreaCode is dropped.
                     formatedNumber = settings.CountryCode;
@@ -94,7 +94,7 @@ namespace Cyteren.MS.Exchange
                             formatedNumber += settings.AreaCode;
                         }
                     }
-                    formatedNumber += Regex.Replace(tmpNumber, "[^0-9]", string.Empty);
+                    formatedNumber += Regex.Replace(localNumber, "[^0-9]", string.Empty);
                 }
 
             }
