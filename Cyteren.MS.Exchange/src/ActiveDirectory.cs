@@ -88,7 +88,7 @@ namespace Cyteren.MS.Exchange
             foreach (SearchResult sr in results)
             {
                 ResultPropertyCollection rpc = sr.Properties;
-                WebDAVContact c = new WebDAVContact();
+                WebDAVContact contact = new WebDAVContact();
                 
                 // helper variable to check if there is at least one entries (all but not cn, company and guid) 
                 // within the gal for the current mailbox
@@ -118,11 +118,11 @@ namespace Cyteren.MS.Exchange
                             // used as the dictionary key.
                             byte[] guidBytes = rpc[property.Key][0] as byte[];
                             guid = (guidBytes != null ? new Guid(guidBytes) : new Guid(rpc[property.Key][0].ToString())).ToString();
-                            c.AddProperty(property.Value, guid);
+                            contact.AddProperty(property.Value, guid);
                         }
                         else
                         {
-                            c.AddProperty(property.Value, rpc[property.Key][0].ToString());
+                            contact.AddProperty(property.Value, rpc[property.Key][0].ToString());
                         }
                     }
                 }
@@ -134,7 +134,7 @@ namespace Cyteren.MS.Exchange
                 {
                     // The indexer is used rather than Add, so a repeated GUID overwrites and does
                     // not throw.
-                    resultsContacts[guid] = c;
+                    resultsContacts[guid] = contact;
                 }
             }
 
