@@ -290,10 +290,8 @@ namespace Cyteren.MS.Exchange
             }
             else
             {
-                string davQuery = targetFolderURI;
-
                 // Create DAV-Query to retrieve contacts
-                davQuery = String.Format(getContactsQuery, davQuery, "");
+                string davQuery = String.Format(getContactsQuery, targetFolderURI, "");
 
                 // If we are only interested in some DAV-Fields and not into the whole dataset, we will replace the wildcard with just the desired fields now
                 if (!String.IsNullOrEmpty(selectedFields))
@@ -430,9 +428,7 @@ namespace Cyteren.MS.Exchange
         public string[] GetPropertiesXPath(string xPathExpression)
         {
             string[] Properties = new string[0];
-            XmlNodeList nl = null;
-
-            nl = ResponseXmlDoc.SelectNodes(xPathExpression, XmlNsManager);
+            XmlNodeList nl = ResponseXmlDoc.SelectNodes(xPathExpression, XmlNsManager);
             if (nl.Count > 0)
             {
                 Properties = new string[nl.Count];
@@ -457,9 +453,7 @@ namespace Cyteren.MS.Exchange
 
             try
             {
-                XmlNodeList nl = null;
-
-                nl = ResponseXmlDoc.SelectNodes("//" + propertyName, XmlNsManager);
+                XmlNodeList nl = ResponseXmlDoc.SelectNodes("//" + propertyName, XmlNsManager);
                 if (nl.Count > 0)
                 {
                     Properties = new string[nl.Count];
