@@ -62,7 +62,6 @@ namespace Cyteren.MS.Exchange
         public string PublicFolderURI {
             get {
                 if (String.IsNullOrEmpty(_publicFolderURI)) {
-                    Process p = Process.GetCurrentProcess();
                     if (!isExecutedAsOutlookAddin()) {
                         _publicFolderURI = "http://" + System.Environment.MachineName + "/public";
                     } else {
@@ -77,7 +76,7 @@ namespace Cyteren.MS.Exchange
         }
 
         private static bool isExecutedAsOutlookAddin() {
-            Process p = (Process)Process.GetCurrentProcess();
+            Process p = Process.GetCurrentProcess();
             return p.ProcessName.Contains("OUTLOOK");
         }
 
@@ -148,8 +147,7 @@ namespace Cyteren.MS.Exchange
             if (String.IsNullOrEmpty(_encpassword)) {
                 _encpassword = _password;
             }
-            string returnvalue = DecryptString(_encpassword, "PLACEHOLDER_PASSPHRASE");
-            return returnvalue;
+            return DecryptString(_encpassword, "PLACEHOLDER_PASSPHRASE");
         }
 
         /// <summary>
@@ -353,9 +351,7 @@ namespace Cyteren.MS.Exchange
                 sw.Flush();
                 sw.Close();
 
-                String result = sb.ToString();
-
-                return result;
+                return sb.ToString();
             }
         }
 
