@@ -185,8 +185,6 @@ namespace Cyteren.MS.Exchange
         {
             try
             {
-                string query = ldapQuery;
-
                 DirectorySearcher search = new DirectorySearcher();
                 
                 if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
@@ -198,7 +196,7 @@ namespace Cyteren.MS.Exchange
                     search.SearchRoot = new DirectoryEntry("LDAP://" + domain);
                 }
                 
-                search.Filter = query;
+                search.Filter = ldapQuery;
                 // A nonzero PageSize turns on paged results, so more than the server's per-query
                 // maximum can be read; 1000 matches the usual directory page limit.
                 search.PageSize = 1000;
