@@ -7,7 +7,6 @@ using Cyteren.MS.Outlook.Config;
 using Microsoft.Office.Interop.Outlook;
 using Missing = System.Reflection.Missing;
 
-using Action = Microsoft.Office.Interop.Outlook.OlRemoteStatus;
 
 using Microsoft.Office.Core;
 using Exception = System.Exception;

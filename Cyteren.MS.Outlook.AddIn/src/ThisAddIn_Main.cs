@@ -5,7 +5,6 @@ using System.Drawing;
 using Microsoft.Office.Interop.Outlook;
 
 using Microsoft.Office.Core;
-using Action = Microsoft.Office.Interop.Outlook.OlRemoteStatus;
 
 using Cyteren.MS.Outlook.CommonOutlook;
 using Cyteren.MS.Outlook.ErrorHandling;

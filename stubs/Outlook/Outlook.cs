@@ -12,7 +12,6 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlItemType { olMailItem = 0, olContactItem = 2, olJournalItem = 4 }
     public enum OlDefaultFolders { olFolderContacts = 10, olFolderJournal = 11 }
     public enum OlUserPropertyType { olText = 1, olNumber = 3 }
-    public enum OlRemoteStatus { olRemoteStatusNone = 0 }
     public enum OlInspectorClose { olSave = 0, olDiscard = 1, olPromptForSave = 2 }
 
     public delegate void ItemEvents_10_OpenEventHandler(ref bool Cancel);
