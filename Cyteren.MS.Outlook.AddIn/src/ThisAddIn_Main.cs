@@ -37,7 +37,7 @@ namespace Cyteren.MS.Outlook.AddIn
         private System.Drawing.Image OutboundOkImage;
         private System.Drawing.Image InboundOkImage;
         private System.Drawing.Image InboundMissedImage;
-        private System.Drawing.Image DialImageImage;
+        private System.Drawing.Image DialImage;
 
         /// <summary>
         /// True from a call click until the call ends or fails; the call button handlers return
@@ -309,7 +309,7 @@ namespace Cyteren.MS.Outlook.AddIn
         private void LoadImages()
         {
             Stream tmpStream = Assembly.GetAssembly(typeof(ConvertImage)).GetManifestResourceStream("Cyteren.MS.Outlook.CommonOutlook.Resources.anrufen_icon_16x16x32.png");
-            DialImageImage = new Bitmap(tmpStream);
+            DialImage = new Bitmap(tmpStream);
             tmpStream = Assembly.GetAssembly(typeof(ConvertImage)).GetManifestResourceStream("Cyteren.MS.Outlook.CommonOutlook.Resources.icon-ausgehend_16x16.png");
             OutboundOkImage = new Bitmap(tmpStream);
             tmpStream = Assembly.GetAssembly(typeof(ConvertImage)).GetManifestResourceStream("Cyteren.MS.Outlook.CommonOutlook.Resources.icon-eingehend_16x16.png");

@@ -41,7 +41,7 @@ namespace Cyteren.MS.Outlook.AddIn
             CyterenBar = lastExplorer.CommandBars.Add("CYTEREN", MsoBarPosition.msoBarTop, false, true);
             CyterenDropDownList = AddComboBox(CyterenBar);
             CyterenDropDownList.Change += CyterenDropDownList_Change;
-            CyterenCallButton = AddButton(CyterenBar, Properties.Resources.CallButtonText, DialImageImage);
+            CyterenCallButton = AddButton(CyterenBar, Properties.Resources.CallButtonText, DialImage);
             CyterenCallButton.Click += CyterenCallButton_Click;
             CyterenHangUpButton = AddButton(CyterenBar, Properties.Resources.HangUpButtonText, HangupImage.ToBitmap());
             CyterenHangUpButton.Click += CyterenHangUpButton_Click;
@@ -105,7 +105,7 @@ namespace Cyteren.MS.Outlook.AddIn
                 CyterenInspectorBar = Inspector.CommandBars.Add("CYTEREN", MsoBarPosition.msoBarTop, false, true);
                 CyterenInspectorDropDownList = AddComboBox(CyterenInspectorBar);
                 CyterenInspectorDropDownList.Change += CyterenInspectorDropDownList_Change;
-                CyterenInspectorCallButton = AddButton(CyterenInspectorBar, Properties.Resources.CallButtonText, DialImageImage);
+                CyterenInspectorCallButton = AddButton(CyterenInspectorBar, Properties.Resources.CallButtonText, DialImage);
                 CyterenInspectorCallButton.Click += CyterenInspectorCallButton_Click;
                 CyterenInspectorHangUpButton = AddButton(CyterenInspectorBar, Properties.Resources.HangUpButtonText, HangupImage.ToBitmap());
                 CyterenInspectorHangUpButton.Click += CyterenInspectorHangUpButton_Click;
@@ -122,7 +122,7 @@ namespace Cyteren.MS.Outlook.AddIn
                 CyterenJInspectorBar = Inspector.CommandBars.Add("CYTEREN", MsoBarPosition.msoBarTop, false, true);
                 CyterenJInspectorDropDownList = AddComboBox(CyterenJInspectorBar);
                 CyterenJInspectorDropDownList.Change += CyterenJInspectorDropDownList_Change;
-                CyterenJInspectorCallButton = AddButton(CyterenJInspectorBar, Properties.Resources.CallButtonText, DialImageImage);
+                CyterenJInspectorCallButton = AddButton(CyterenJInspectorBar, Properties.Resources.CallButtonText, DialImage);
                 CyterenJInspectorCallButton.Click += CyterenJInspectorCallButton_Click;
                 CyterenJInspectorHangUpButton = AddButton(CyterenJInspectorBar, Properties.Resources.HangUpButtonText, HangupImage.ToBitmap());
                 CyterenJInspectorHangUpButton.Click += CyterenInspectorHangUpButton_Click;
@@ -212,7 +212,7 @@ namespace Cyteren.MS.Outlook.AddIn
                 case RedailEntry.CallState.OutboundOK:
                     return OutboundOkImage;
                 default:
-                    return DialImageImage;
+                    return DialImage;
             }
         }
 
