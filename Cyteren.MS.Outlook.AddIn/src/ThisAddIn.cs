@@ -515,8 +515,8 @@ namespace Cyteren.MS.Outlook.AddIn
                 // link and goes on with the next.
                 try
                 {
-                    ContactItem inspectedContact = (ContactItem)JournalToGetInfo.Links[i].Item;
-                    OutlookContact[] foundOutlookContacts = OutlookContact.GetContacts(inspectedContact, userSettings);
+                    ContactItem linkedContact = (ContactItem)JournalToGetInfo.Links[i].Item;
+                    OutlookContact[] foundOutlookContacts = OutlookContact.GetContacts(linkedContact, userSettings);
                     if (foundOutlookContacts != null)
                     {
                         // Only the first match is listed. Each ContactNumbers entry holds two
