@@ -602,8 +602,7 @@ namespace Cyteren.MS.Outlook.AddIn
                 }
                 IsCallPlacing = true;
 
-                string tmpString = CyterenJInspectorDropDownList.Text;
-                CallString(tmpString, CyterenJInspectorDropDownList.Tag);
+                CallString(CyterenJInspectorDropDownList.Text, CyterenJInspectorDropDownList.Tag);
             }
         }
 
@@ -622,8 +621,7 @@ namespace Cyteren.MS.Outlook.AddIn
                 }
                 IsCallPlacing = true;
 
-                string tmpString = CyterenInspectorDropDownList.Text;
-                CallString(tmpString, CyterenInspectorDropDownList.Tag);
+                CallString(CyterenInspectorDropDownList.Text, CyterenInspectorDropDownList.Tag);
             }
         }
 

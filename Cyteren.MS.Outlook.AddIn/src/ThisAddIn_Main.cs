@@ -423,8 +423,7 @@ namespace Cyteren.MS.Outlook.AddIn
                 }
                 IsCallPlacing = true;
 
-                string tmpString = CyterenDropDownList.Text;
-                CallString(tmpString, CyterenDropDownList.Tag);
+                CallString(CyterenDropDownList.Text, CyterenDropDownList.Tag);
             }
         }
 
