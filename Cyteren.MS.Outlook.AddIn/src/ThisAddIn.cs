@@ -523,8 +523,7 @@ namespace Cyteren.MS.Outlook.AddIn
                         // strings, passed as the second and third argument of FormatRedialNumbers.
                         if (foundOutlookContacts.Length > 0)
                         {
-                            string tmpName = "";
-                            tmpName = foundOutlookContacts[0].FullName;
+                            string tmpName = foundOutlookContacts[0].FullName;
                             foreach (string key in foundOutlookContacts[0].ContactNumbers.Keys)
                             {
 
