@@ -151,8 +151,7 @@ namespace Cyteren.MS.Outlook.AddIn
                     // Only one possible item due to merging of entries
                     if (outlookContacts != null && outlookContacts.Length > 0)
                     {
-                        string fullName = "";
-                        fullName = outlookContacts[0].FullName;
+                        string fullName = outlookContacts[0].FullName;
 
                         foreach (string key in outlookContacts[0].ContactNumbers.Keys)
                         {
