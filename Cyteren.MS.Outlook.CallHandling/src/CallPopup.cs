@@ -278,7 +278,6 @@ namespace Cyteren.MS.Outlook.CallHandling
                     
                     // The previous call's timer is stopped with it, so it cannot hide this call's popup.
                     _fadeTimer.Dispose();
-                    _fadeTimer = null;
                     _fadeTimer = new Timer();
 
                     _inBound = callToShow.CallBound == PhoneCall.CallBounds.Inbound;
