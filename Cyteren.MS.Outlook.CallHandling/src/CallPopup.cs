@@ -329,9 +329,7 @@ namespace Cyteren.MS.Outlook.CallHandling
                             catch (COMException e)
                             {
                                 log.Error("OpenPopup: Error", e);
-                                var errorForm = new ErrorDialog(e);
-                                errorForm.ShowDialog();
-                                errorForm = null;
+                                new ErrorDialog(e).ShowDialog();
                             }
                             catch (Exception e)
                             {
@@ -386,9 +384,7 @@ namespace Cyteren.MS.Outlook.CallHandling
             {
                 journalID = Helpers.HandleJournal(journalID, ContactProperties, CheckConfiguredAction(Action.SaveJournal), false, _inBound);
 
-                DateTime _endTelephone = DateTime.Now;
-                
-                TimeSpan durationTime = _endTelephone - _startTelephone;
+                TimeSpan durationTime = DateTime.Now - _startTelephone;
 
                 // The default DateTime means SetInprogress never ran, so the call was never
                 // connected. The entry then gets -1 as its duration instead of a time measured
@@ -410,9 +406,7 @@ namespace Cyteren.MS.Outlook.CallHandling
             // existing entry.
             if (CheckConfiguredAction(Action.UpdateJournal) && !string.IsNullOrEmpty(journalID))
             {
-                DateTime _endTelephone = DateTime.Now;
-
-                TimeSpan durationTime = _endTelephone - _startTelephone;
+                TimeSpan durationTime = DateTime.Now - _startTelephone;
 
                 if (_startTelephone == new DateTime())
                 {
@@ -607,14 +601,12 @@ namespace Cyteren.MS.Outlook.CallHandling
         /// </summary>
         private void lblName_MouseLeave(object sender, EventArgs e)
         {
-            Font newFont = new Font(lblName.Font, FontStyle.Bold);
-            lblName.Font = newFont;
+            lblName.Font = new Font(lblName.Font, FontStyle.Bold);
         }
 
         private void lblName_MouseHover(object sender, EventArgs e)
         {
-            Font newFont = new Font(lblName.Font, FontStyle.Bold | FontStyle.Underline);
-            lblName.Font = newFont;
+            lblName.Font = new Font(lblName.Font, FontStyle.Bold | FontStyle.Underline);
         }
 
         private void lblName_MouseMove(object sender, MouseEventArgs e)
@@ -623,8 +615,7 @@ namespace Cyteren.MS.Outlook.CallHandling
             if (!lblName.Font.Underline)
             {
                 Font oldFont = lblName.Font;
-                Font newFont = new Font(lblName.Font, FontStyle.Bold | FontStyle.Underline);
-                lblName.Font = newFont;
+                lblName.Font = new Font(lblName.Font, FontStyle.Bold | FontStyle.Underline);
                 oldFont.Dispose();
             }
         }
