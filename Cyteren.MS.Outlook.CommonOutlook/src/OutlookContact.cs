@@ -50,7 +50,7 @@ namespace Cyteren.MS.Outlook.CommonOutlook
                 UserProperty customProperty;
                 // With search fields off in the drop-down, the prefix is empty and the user
                 // property is looked up by the bare field name.
-                String customProperties = settings.UseSearchFieldsInDropDown 
+                String customPropertiesPrefix = settings.UseSearchFieldsInDropDown 
                     ? settings.CustomPropertiesPrefix 
                     : "";
                                 
@@ -68,7 +68,7 @@ namespace Cyteren.MS.Outlook.CommonOutlook
                     if (!string.IsNullOrEmpty(itemValue))
                     {
                         String tmpNumber = null;
-                        tmp = customProperties + search;
+                        tmp = customPropertiesPrefix + search;
 
                         // A user property that exists but holds null leaves tmpNumber null, and
                         // the field is skipped; formatting the raw value only happens when the
