@@ -46,7 +46,7 @@ namespace Cyteren.MS.Outlook.CommonOutlook
             try
             {
                 var contact = new OutlookContact();
-                String tmp;
+                String userPropertyName;
                 UserProperty customProperty;
                 // With search fields off in the drop-down, the prefix is empty and the user
                 // property is looked up by the bare field name.
@@ -68,12 +68,12 @@ namespace Cyteren.MS.Outlook.CommonOutlook
                     if (!string.IsNullOrEmpty(itemValue))
                     {
                         String tmpNumber = null;
-                        tmp = customPropertiesPrefix + search;
+                        userPropertyName = customPropertiesPrefix + search;
 
                         // A user property that exists but holds null leaves tmpNumber null, and
                         // the field is skipped; formatting the raw value only happens when the
                         // property is absent.
-                        customProperty = currentContact.UserProperties[tmp];
+                        customProperty = currentContact.UserProperties[userPropertyName];
                         if (customProperty != null)
                         {
                             Object customPropertyValue = customProperty.Value;
@@ -90,7 +90,7 @@ namespace Cyteren.MS.Outlook.CommonOutlook
                             // Keys are the user-property name (prefix + field), so two search
                             // fields only collide if they repeat; a repeated field makes Add throw
                             // and the whole contact is lost.
-                            contact.ContactNumbers.Add(tmp, new []{ search, tmpNumber});
+                            contact.ContactNumbers.Add(userPropertyName, new []{ search, tmpNumber});
                         }
                     }
                 }
