@@ -111,52 +111,52 @@ namespace Cyteren.MS.Outlook.Config
         /// </summary>
         public void LoadConfig()
         {
-            ConfigSettings s = ConfigSettings.CurrentSettings;
-            txtCountryCode.Text = s.CountryCode;
-            txtAreaCode.Text = s.AreaCode;
-            numInternalLength.Value = s.InternalNumberLength;
-            if (!cmbPhoneId.Items.Contains(s.UsedPhoneId ?? ""))
+            ConfigSettings settings = ConfigSettings.CurrentSettings;
+            txtCountryCode.Text = settings.CountryCode;
+            txtAreaCode.Text = settings.AreaCode;
+            numInternalLength.Value = settings.InternalNumberLength;
+            if (!cmbPhoneId.Items.Contains(settings.UsedPhoneId ?? ""))
             {
-                cmbPhoneId.Items.Add(s.UsedPhoneId);
+                cmbPhoneId.Items.Add(settings.UsedPhoneId);
             }
-            cmbPhoneId.SelectedItem = s.UsedPhoneId ?? "";
-            txtPrefix.Text = s.CustomPropertiesPrefix;
-            chkUseSearchFields.Checked = s.UseSearchFieldsInDropDown;
+            cmbPhoneId.SelectedItem = settings.UsedPhoneId ?? "";
+            txtPrefix.Text = settings.CustomPropertiesPrefix;
+            chkUseSearchFields.Checked = settings.UseSearchFieldsInDropDown;
             for (int i = 0; i < lstFields.Items.Count; i++)
             {
-                lstFields.SetItemChecked(i, s.SearchFields.Contains((string)lstFields.Items[i]));
+                lstFields.SetItemChecked(i, settings.SearchFields.Contains((string)lstFields.Items[i]));
             }
-            numFadeTime.Value = s.FadeTime;
-            numOpacity.Value = Math.Max(10, Math.Min(100, s.NotifyOpacity));
-            chkCloseOnHangup.Checked = s.CloseOnHangup;
+            numFadeTime.Value = settings.FadeTime;
+            numOpacity.Value = Math.Max(10, Math.Min(100, settings.NotifyOpacity));
+            chkCloseOnHangup.Checked = settings.CloseOnHangup;
             foreach (CheckBox box in actionBoxes)
             {
-                box.Checked = (bool)typeof(ConfigSettings).GetField(box.Name).GetValue(s);
+                box.Checked = (bool)typeof(ConfigSettings).GetField(box.Name).GetValue(settings);
             }
         }
 
         private void SaveConfig()
         {
-            ConfigSettings s = ConfigSettings.CurrentSettings;
-            s.CountryCode = txtCountryCode.Text.Trim();
-            s.AreaCode = txtAreaCode.Text.Trim();
-            s.InternalNumberLength = (int)numInternalLength.Value;
-            s.UsedPhoneId = (string)cmbPhoneId.SelectedItem ?? "";
-            s.CustomPropertiesPrefix = txtPrefix.Text.Trim();
-            s.UseSearchFieldsInDropDown = chkUseSearchFields.Checked;
-            s.SearchFields.Clear();
+            ConfigSettings settings = ConfigSettings.CurrentSettings;
+            settings.CountryCode = txtCountryCode.Text.Trim();
+            settings.AreaCode = txtAreaCode.Text.Trim();
+            settings.InternalNumberLength = (int)numInternalLength.Value;
+            settings.UsedPhoneId = (string)cmbPhoneId.SelectedItem ?? "";
+            settings.CustomPropertiesPrefix = txtPrefix.Text.Trim();
+            settings.UseSearchFieldsInDropDown = chkUseSearchFields.Checked;
+            settings.SearchFields.Clear();
             foreach (object field in lstFields.CheckedItems)
             {
-                s.SearchFields.Add((string)field);
+                settings.SearchFields.Add((string)field);
             }
-            s.FadeTime = (int)numFadeTime.Value;
-            s.NotifyOpacity = (int)numOpacity.Value;
-            s.CloseOnHangup = chkCloseOnHangup.Checked;
+            settings.FadeTime = (int)numFadeTime.Value;
+            settings.NotifyOpacity = (int)numOpacity.Value;
+            settings.CloseOnHangup = chkCloseOnHangup.Checked;
             foreach (CheckBox box in actionBoxes)
             {
-                typeof(ConfigSettings).GetField(box.Name).SetValue(s, box.Checked);
+                typeof(ConfigSettings).GetField(box.Name).SetValue(settings, box.Checked);
             }
-            ConfigurationManager.Save(s);
+            ConfigurationManager.Save(settings);
         }
     }
 }
