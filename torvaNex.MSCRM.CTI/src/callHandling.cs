@@ -62,7 +62,7 @@ namespace torvaNex.MSCRM.CTI
         /// </summary>
         bool restartTcpIpServer = true;
 
-        private StepChangeEvent d;
+        private StepChangeEvent stepChangedHandlers;
 
         torvaNex.Library.Logger.Logging myLogging;
 
@@ -156,14 +156,14 @@ namespace torvaNex.MSCRM.CTI
             {
                 lock (this)
                 {
-                    d += value;
+                    stepChangedHandlers += value;
                 }
             }
             remove
             {
                 lock (this)
                 {
-                    d -= value;
+                    stepChangedHandlers -= value;
                 }
             }
         }
@@ -184,8 +184,8 @@ namespace torvaNex.MSCRM.CTI
             set
             {
                 _currentInitStep = value;
-                if (d != null)
-                    d();
+                if (stepChangedHandlers != null)
+                    stepChangedHandlers();
             }
         }
         #endregion
@@ -212,8 +212,8 @@ namespace torvaNex.MSCRM.CTI
             _currentInitStepName = "Initialisiere TAPI/Cyteren...";
             // Raised a second time so listeners receive the step 2 name. The setter call just
             // above fired before the name was updated.
-            if (d != null)
-                d();
+            if (stepChangedHandlers != null)
+                stepChangedHandlers();
             if (!initCallEventRaiser())
             {
                 currentInitStep *= ErrorStepPositional;
