@@ -71,7 +71,7 @@ namespace torvaNex.MSCRM.CTI
         /// disconnectedCallAction performs the update once the end time is known, and then clears
         /// the flag.
         /// </summary>
-        private bool tmpUpdateActivity = false;
+        private bool pendingActivityUpdate = false;
         #region initialisierung
 
         /// <summary>
@@ -494,7 +494,7 @@ namespace torvaNex.MSCRM.CTI
                 }
                 else
                 {
-                    tmpUpdateActivity = true;
+                    pendingActivityUpdate = true;
                 }
             }
         }
@@ -527,7 +527,7 @@ namespace torvaNex.MSCRM.CTI
                 }
                 else
                 {
-                    tmpUpdateActivity = true;
+                    pendingActivityUpdate = true;
                 }
             }
         }
@@ -701,10 +701,10 @@ namespace torvaNex.MSCRM.CTI
                 MainNotificationWindow.setCallStart(new DateTime());
 
             // The update itself runs right after this in disconnectedCallAction, when
-            // tmpUpdateActivity is checked.
+            // pendingActivityUpdate is checked.
             if (AutoUpdateActivityIncomingTaken && thisTorvaNexCtiCall.Incoming)
             {
-                tmpUpdateActivity = true;
+                pendingActivityUpdate = true;
             }
         }
 
@@ -746,9 +746,9 @@ namespace torvaNex.MSCRM.CTI
                 recievedCallAction();
             }
 
-            if (tmpUpdateActivity == true)
+            if (pendingActivityUpdate == true)
             {
-                tmpUpdateActivity = false;
+                pendingActivityUpdate = false;
                 // The update uses the start time stamped by inprogressCallAction and the current
                 // time as the end.
                 MsCrmControl.UpdateTelephoneActivity(thisTorvaNexCtiCall.CallsCrmGuid, thisTorvaNexCtiCall.CallStartTime, DateTime.Now);
