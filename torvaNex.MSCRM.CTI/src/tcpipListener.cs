@@ -122,13 +122,13 @@ namespace torvaNex.MSCRM.CTI
                         // LoadXml fail.
                         xmldata = xmldata.Substring(0, xmldata.IndexOf("</PlaceACall>") + "</PlaceACall>".Length).Trim();
 
-                        XmlDocument mDIdocument = new XmlDocument();
+                        XmlDocument requestDocument = new XmlDocument();
                         // With no resolver, external DTDs and entities are not fetched while
                         // loading.
-                        mDIdocument.XmlResolver = null;
+                        requestDocument.XmlResolver = null;
                         try
                         {
-                            mDIdocument.LoadXml(xmldata);
+                            requestDocument.LoadXml(xmldata);
                         }
                         catch (XmlException e)
                         {
@@ -137,7 +137,7 @@ namespace torvaNex.MSCRM.CTI
                             continue;
                         }
 
-                        XmlNode tmpNode = mDIdocument.SelectSingleNode("/PlaceACall/Number");
+                        XmlNode tmpNode = requestDocument.SelectSingleNode("/PlaceACall/Number");
                         if (tmpNode != null)
                         {
                             if (tmpNode.InnerXml != null)
