@@ -61,20 +61,16 @@ namespace torvaNex.MSCRM.CTI
                         // ends when the peer closes the stream or when the closing tag has arrived.
                         while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
                         {
-                            string receivedString = "";
-
                             // Bytes are decoded as ASCII, so non-ASCII characters in a chunk come
                             // out as question marks before any XML parsing.
                             receivedData += System.Text.Encoding.ASCII.GetString(bytes, 0, i);
-                            receivedString = Uri.UnescapeDataString(receivedData);
+                            string receivedString = Uri.UnescapeDataString(receivedData);
                             Console.WriteLine("Received: {0}", receivedString);
-
-                            Int32 xmlStart = -1;
 
                             // Only the two exact declaration forms, with double or single quotes,
                             // mark the start of a request; any other declaration or spacing is
                             // never recognised.
-                            xmlStart = receivedString.IndexOf("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+                            Int32 xmlStart = receivedString.IndexOf("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
                             if (xmlStart < 0)
                             {
                                 xmlStart = receivedString.IndexOf("<?xml version='1.0' encoding='utf-8'?>");
