@@ -338,8 +338,7 @@ namespace torvaNex.MSCRM.CTI
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
-            TimeSpan span = new TimeSpan();
-            span = DateTime.Now - CallStartTime;
+            TimeSpan span = DateTime.Now - CallStartTime;
             // Whole hours, then minutes and seconds, e.g. 00:01:05.1234567 shows as "00:01:05" and
             // 1.02:03:04 as "26:03:04".
             this.lblDauerFullTime.Text = ((int)span.TotalHours).ToString("00") + span.ToString(@"\:mm\:ss");

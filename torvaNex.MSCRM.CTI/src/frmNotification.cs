@@ -326,8 +326,7 @@ namespace torvaNex.MSCRM.CTI
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
-            System.TimeSpan diffResult = new System.TimeSpan();
-            diffResult = System.DateTime.Now - CallStartTime;
+            System.TimeSpan diffResult = System.DateTime.Now - CallStartTime;
             // Whole hours, then minutes and seconds. For example, 00:01:05.1234567 shows as
             // "00:01:05" and 1.02:03:04 as "26:03:04".
             lblDauerFullTime.Text = ((int)diffResult.TotalHours).ToString("00") + diffResult.ToString(@"\:mm\:ss");
