@@ -290,8 +290,7 @@ namespace torvaNex.MSCRM.CTI
                     try
                     {
                         byte[] data = client.DownloadData(address.ToString());
-                        string str = System.Text.Encoding.UTF8.GetString(data);
-                        TempRetVal = str;
+                        TempRetVal = System.Text.Encoding.UTF8.GetString(data);
                     }
                     catch (System.Net.WebException WebEx)
                     {
@@ -305,8 +304,7 @@ namespace torvaNex.MSCRM.CTI
                     try
                     {
                         System.IO.StreamReader tmpReader = new System.IO.StreamReader(fs);
-                        string TempReadValue = tmpReader.ReadToEnd();
-                        TempRetVal = TempReadValue;
+                        TempRetVal = tmpReader.ReadToEnd();
                         fs.Close();
                     }
                     finally
