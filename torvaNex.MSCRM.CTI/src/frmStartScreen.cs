@@ -90,7 +90,7 @@ namespace torvaNex.MSCRM.CTI
                 }
                 else
                 {
-                    panel1.Width = (int)ProgressWidth;
+                    panel1.Width = ProgressWidth;
                 }
                 this.lblCurrentStepInfo.Text = this.myCallHandling.currentInitStepName;
                 this.notNotifier.Text = this.myCallHandling.currentInitStepName;
