@@ -366,7 +366,7 @@ namespace torvaNex.MSCRM.CTI
                 initSingleParametersFromConfig(frmConfiguration.OpenActivityOutgoingTag, ref OpenActivityOutgoing);
                 initSingleParametersFromConfig(frmConfiguration.FirstNumberToDialTag, ref firstNumberToDial);
                 initSingleParametersFromConfig(frmConfiguration.UseTAPITag, ref UseTAPI);
-                initSingleParametersFromConfig(frmConfiguration.CloseNotifierOnHangup, ref CloseNotifierOnHangup);
+                initSingleParametersFromConfig(frmConfiguration.CloseNotifierOnHangupTag, ref CloseNotifierOnHangup);
                 return true;
             }
             else

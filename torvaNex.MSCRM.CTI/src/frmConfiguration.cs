@@ -32,7 +32,7 @@ namespace torvaNex.MSCRM.CTI
         public static string OpenActivityOutgoingTag = "OpenActivityOutgoing";
         public static string FirstNumberToDialTag = "FirstNumberToDial";
         public static string UseTAPITag = "UseTAPI";
-        public static string CloseNotifierOnHangup = "CloseNotifierOnHangup";
+        public static string CloseNotifierOnHangupTag = "CloseNotifierOnHangup";
         #endregion
 
         private string thisPath;
@@ -67,7 +67,7 @@ namespace torvaNex.MSCRM.CTI
             chkAutoUpdateActivityIncomingTaken = addCheckBox("Angenommene Anrufe: Aktivität beim Auflegen aktualisieren", AutoUpdateActivityIncomingTakenTag);
             chkAutoCreateActivityOutgoing = addCheckBox("Ausgehende Anrufe: Aktivität erstellen", AutoCreateActivityOutgoingTag);
             chkOpenActivityOutgoing = addCheckBox("Ausgehende Anrufe: Aktivität öffnen", OpenActivityOutgoingTag);
-            chkCloseNotifierOnHangup = addCheckBox("Benachrichtigung beim Auflegen schließen", CloseNotifierOnHangup);
+            chkCloseNotifierOnHangup = addCheckBox("Benachrichtigung beim Auflegen schließen", CloseNotifierOnHangupTag);
 
             btnOK = new Button();
             btnOK.Text = "OK";
