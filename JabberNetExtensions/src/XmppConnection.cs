@@ -424,9 +424,7 @@ namespace JabberNetExtensions
                     {
                         return; // the stream header comes in a later packet
                     }
-                    String txt2 = answer.Groups[1].ToString();
-                    String newServer = txt2;
-                    _connection.Server = newServer;
+                    _connection.Server = answer.Groups[1].ToString();
 
                 }
                 
