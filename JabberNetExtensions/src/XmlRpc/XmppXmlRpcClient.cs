@@ -93,7 +93,7 @@ namespace JabberNetExtensions.XmlRpc
                     id = Send(methodName, paramS, to);
                     _pending[id] = call;
                 }
-                if (!call.Done.WaitOne(timeout == 0 ? -1 : (int)timeout))
+                if (!call.Done.WaitOne(timeout == 0 ? System.Threading.Timeout.Infinite : (int)timeout))
                     throw new XmppXmlRpcException("No answer to " + methodName + " within " + timeout + " ms");
             }
             finally
