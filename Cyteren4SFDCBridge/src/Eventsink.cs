@@ -90,7 +90,7 @@ namespace Cyteren4SFDCBridge
         private LogEventDelegate _log;
         private DisconnectedEventDelegate _disconnected;
         private HangupCallEventDelegate _hangupCall;
-        private CallConnectedEventDelegate _connectCall;
+        private CallConnectedEventDelegate _callConnected;
 
         private IpcChannel ipcChannel = null;
         private Cyteren.Integration.Uci.V20.Server.UciServer server = null;
@@ -139,9 +139,9 @@ namespace Cyteren4SFDCBridge
         public event CallConnectedEventDelegate CallConnectedEvent
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { _connectCall += value; }
+            add { _callConnected += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { _connectCall -= value; }
+            remove { _callConnected -= value; }
         }
 
         public Eventsink()
@@ -239,9 +239,9 @@ namespace Cyteren4SFDCBridge
                         break;
 
                     case "CONNECTED":
-                        if (_connectCall != null)
+                        if (_callConnected != null)
                         {
-                            _connectCall((String)callProperties["id"]);
+                            _callConnected((String)callProperties["id"]);
                         }
                         break;
 
