@@ -421,7 +421,7 @@ namespace Cyteren4SFDCBridge
                 try
                 {
                     LogText(LOGLEVEL_LOW, "OUT: PlaceCall(phoneNumber=" + numbertocall + ", phoneId=" + phoneId + ", callId=" + callId + ")");
-                    String result = ((UciServerCommunicationCall)server).PlaceCall(numbertocall, phoneId, callId);
+                    String result = server.PlaceCall(numbertocall, phoneId, callId);
                     LogText(LOGLEVEL_LOW, "RESULT: " + result);
 
                     return result;
@@ -464,7 +464,7 @@ namespace Cyteren4SFDCBridge
                 try
                 {
                     LogText(LOGLEVEL_LOW, "OUT: HangupCall(callId=" + callId + ")");
-                    bool retval = ((UciServerCommunicationCall)server).HangupCall(callId);
+                    bool retval = server.HangupCall(callId);
                     LogText(LOGLEVEL_LOW, "HangupCall: RESULT: " + retval);
 
                     return retval;
