@@ -280,7 +280,7 @@ namespace RaldaTix
                 UciServer server = (UciServer)Activator.GetObject(typeof(UciServer),
                     UciServerConstants.IpcUrlForClient);
 
-                ((UciServerCommunicationFax)server).SendFax("", "", txtPath, docPath);
+                server.SendFax("", "", txtPath, docPath);
                 ChannelServices.UnregisterChannel(iChannel);
             }
             catch (UciOutOfServiceException)
@@ -314,7 +314,7 @@ namespace RaldaTix
                 caption = "Fehler";
 
             if (parent != IntPtr.Zero)
-                return System.Windows.Forms.MessageBox.Show((IWin32Window)Control.FromHandle(parent), text, "CYTEREN Fax: " + caption);
+                return System.Windows.Forms.MessageBox.Show(Control.FromHandle(parent), text, "CYTEREN Fax: " + caption);
             else
                 return System.Windows.Forms.MessageBox.Show(text, "CYTEREN Fax: " + caption);
         }
