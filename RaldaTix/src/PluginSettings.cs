@@ -38,8 +38,8 @@ namespace RaldaTix
         private System.Windows.Forms.Label labelSep3;
         private System.ComponentModel.IContainer components = null;
 
-        private Color c1;
-        private Color c2;
+        private Color lightColor;
+        private Color backgroundColor;
         private String printerName;
 
 
@@ -392,16 +392,16 @@ namespace RaldaTix
             //
             InitializeComponent();
 
-            c1 = Color.White;
-            c2 = this.BackColor;
+            lightColor = Color.White;
+            backgroundColor = this.BackColor;
             // Blends white halfway into the form background for the light end of the gradient.
-            c1 = Color.FromArgb((c1.R + c2.R) / 2, (c1.G + c2.G) / 2, (c1.B + c2.B) / 2);
+            lightColor = Color.FromArgb((lightColor.R + backgroundColor.R) / 2, (lightColor.G + backgroundColor.G) / 2, (lightColor.B + backgroundColor.B) / 2);
 
             this.printerName = printerName;
 
             // Each separator is a quarter white and three quarters form background. For example, a
-            // channel of 240 gives c1 = (255+240)/2 = 247, then (247+240)/2 = 243.
-            labelSep1.BackColor = Color.FromArgb((c1.R + c2.R) / 2, (c1.G + c2.G) / 2, (c1.B + c2.B) / 2);
+            // channel of 240 gives lightColor = (255+240)/2 = 247, then (247+240)/2 = 243.
+            labelSep1.BackColor = Color.FromArgb((lightColor.R + backgroundColor.R) / 2, (lightColor.G + backgroundColor.G) / 2, (lightColor.B + backgroundColor.B) / 2);
             labelSep2.BackColor = labelSep1.BackColor;
             labelSep3.BackColor = labelSep1.BackColor;
 
@@ -413,7 +413,7 @@ namespace RaldaTix
         {
             // Paints a diagonal gradient from the blended light colour down to the form
             // background.
-            Brush b = new LinearGradientBrush(this.ClientRectangle, c1, c2, LinearGradientMode.ForwardDiagonal);
+            Brush b = new LinearGradientBrush(this.ClientRectangle, lightColor, backgroundColor, LinearGradientMode.ForwardDiagonal);
             e.Graphics.FillRectangle(b, this.ClientRectangle);
             b.Dispose();
         }
