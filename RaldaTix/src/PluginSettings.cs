@@ -413,9 +413,9 @@ namespace RaldaTix
         {
             // Paints a diagonal gradient from the blended light colour down to the form
             // background.
-            Brush b = new LinearGradientBrush(this.ClientRectangle, lightColor, backgroundColor, LinearGradientMode.ForwardDiagonal);
-            e.Graphics.FillRectangle(b, this.ClientRectangle);
-            b.Dispose();
+            Brush brush = new LinearGradientBrush(this.ClientRectangle, lightColor, backgroundColor, LinearGradientMode.ForwardDiagonal);
+            e.Graphics.FillRectangle(brush, this.ClientRectangle);
+            brush.Dispose();
         }
 
 
