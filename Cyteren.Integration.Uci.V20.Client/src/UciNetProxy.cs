@@ -700,7 +700,6 @@ namespace Cyteren.Integration.Uci.V20.Client
 
 		public IList<string> GetCallIds()
 		{
-			IList<string> callIds;
 			lock ( this )
 			{
 				if( UciServerReady() )
@@ -708,8 +707,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 					try
 					{
 						log.Debug( "GetCallIds:  UCI.NET-Proxy  --->  UCI.NET # GetCallIds()" );
-						callIds = uciNetServer.GetCallIds();
-						return callIds;
+						return uciNetServer.GetCallIds();
 					}
 					catch( UciOutOfServiceException oose )
 					{
@@ -749,7 +747,6 @@ namespace Cyteren.Integration.Uci.V20.Client
 
 		public IDictionary<string, object> GetCallState( string callId )
 		{
-			IDictionary<string, object> callState;
 			lock ( this )
 			{
 				if( UciServerReady() )
@@ -757,8 +754,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 					try
 					{
 						log.DebugFormat( "GetCallState:  UCI.NET-Proxy  --->  UCI.NET # GetCallState(callId={0})", callId );
-						callState = uciNetServer.GetCallState( callId );
-						return callState;
+						return uciNetServer.GetCallState( callId );
 					}
 					catch( UciOutOfServiceException oose )
 					{
@@ -792,7 +788,6 @@ namespace Cyteren.Integration.Uci.V20.Client
 
 		public IList<string> GetPhoneIds()
 		{
-			IList<string> phoneIds;
 			lock ( this )
 			{
 				if( UciServerReady() )
@@ -800,8 +795,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 					try
 					{
 						log.Debug( "GetPhoneIds:  UCI.NET-Proxy  --->  UCI.NET # GetPhoneIds()" );
-						phoneIds = uciNetServer.GetPhoneIds();
-						return phoneIds;
+						return uciNetServer.GetPhoneIds();
 					}
 					catch( UciOutOfServiceException oose )
 					{
@@ -917,7 +911,6 @@ namespace Cyteren.Integration.Uci.V20.Client
 
 		public IDictionary<string, object> GetFaxState( string faxId )
 		{
-			IDictionary<string, object> faxState;
 			lock ( this )
 			{
 				if( UciServerReady() )
@@ -925,8 +918,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 					try
 					{
 						log.DebugFormat( "GetFaxState:  UCI.NET-Proxy  --->  UCI.NET # GetFaxState(faxId={0})", faxId );
-						faxState = uciNetServer.GetFaxState( faxId );
-						return faxState;
+						return uciNetServer.GetFaxState( faxId );
 					}
 					catch( UciOutOfServiceException oose )
 					{
