@@ -526,10 +526,10 @@ namespace Cyteren.Integration.Uci.V20.Client
 		{
 			log.Debug( "Reset:  UCI.NET-Proxy  <---  UCI.NET # Reset()" );
 
-			Reset0();
+			ResetLocally();
 		}
 
-		private void Reset0()
+		private void ResetLocally()
 		{
 			// The client learns of the reset before the connection-down notice. Channel and proxy
 			// are kept, so the next tick or request only has to re-attach.
@@ -725,7 +725,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 							log.Warn( "GetCallIds: UCI.NET server is no longer available.", re );
 						}
 						// The server is unreachable, so only local state and the client are reset.
-						Reset0();
+						ResetLocally();
 						throw new UciException( "UCI.NET-Proxy is not connected to UCI.NET server.", re );
 					}
 					catch( Exception e )
@@ -768,7 +768,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 						{
 							log.Warn( "GetCallState: UCI.NET server is no longer available.", re );
 						}
-						Reset0();
+						ResetLocally();
 						throw new UciException( "UCI.NET-Proxy is not connected to UCI.NET server.", re );
 					}
 					catch( Exception e )
@@ -809,7 +809,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 						{
 							log.Warn( "GetPhoneIds: UCI.NET server is no longer available.", re );
 						}
-						Reset0();
+						ResetLocally();
 						throw new UciException( "UCI.NET-Proxy is not connected to UCI.NET server.", re );
 					}
 					catch( Exception e )
@@ -850,7 +850,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 						{
 							log.Warn( "HangupCall: UCI.NET server is no longer available.", re );
 						}
-						Reset0();
+						ResetLocally();
 						throw new UciException( "UCI.NET-Proxy is not connected to UCI.NET server.", re );
 					}
 					catch ( Exception e )
@@ -891,7 +891,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 						{
 							log.Warn( "PlaceCall: UCI.NET server is no longer available.", re );
 						}
-						Reset0();
+						ResetLocally();
 						throw new UciException( "UCI.NET-Proxy is not connected to UCI.NET server.", re );
 					}
 					catch( Exception e )
@@ -932,7 +932,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 						{
 							log.Warn( "GetFaxState: UCI.NET server is no longer available.", re );
 						}
-						Reset0();
+						ResetLocally();
 						throw new UciException( "UCI.NET-Proxy is not connected to UCI.NET server.", re );
 					}
 					catch( Exception e )
@@ -973,7 +973,7 @@ namespace Cyteren.Integration.Uci.V20.Client
 						{
 							log.Warn( "SendFax: UCI.NET server is no longer available.", re );
 						}
-						Reset0();
+						ResetLocally();
 						throw new UciException( "UCI.NET-Proxy is not connected to UCI.NET server.", re );
 					}
 					catch( Exception e )
