@@ -27,7 +27,7 @@ namespace Cyteren.WinClient.Client
 
         private IDictionary<string, MarshalByRefObject> _clients = new Dictionary<string, MarshalByRefObject>();
 
-        private static UcpManager _ctrlThread = null;
+        private static UcpManager _ucpManager = null;
 
         private static IpcChannel _clientIpcChannel = null;
         private static IpcChannel _tspIpcChannel = null;
@@ -37,22 +37,22 @@ namespace Cyteren.WinClient.Client
 
         public static UcpManager Client
         {
-            get { return UciNetServer._ctrlThread; }
-            set { UciNetServer._ctrlThread = value; }
+            get { return UciNetServer._ucpManager; }
+            set { UciNetServer._ucpManager = value; }
         }
 
         public UciNetServer()
         {
-            _ctrlThread.ReceivedCallStateEvent += new ReceivedCallState(this.ReceivedCallStateEvent);
-            _ctrlThread.ReceivedFaxStateEvent += new ReceivedFaxState(this.ReceivedFaxStateEvent);
-            _ctrlThread.ConnectedEvent += new Connected(_ctrlThread_ConnectionEstablishedEvent);
-            _ctrlThread.InitializedEvent += new Initialized(_ctrlThread_ConnectionBrokenEvent);
-            _ctrlThread.UcpManagerDisposedEvent += new UcpManager.UcpManagerDisposed(_ctrlThread_UcpManagerDisposedEvent);
+            _ucpManager.ReceivedCallStateEvent += new ReceivedCallState(this.ReceivedCallStateEvent);
+            _ucpManager.ReceivedFaxStateEvent += new ReceivedFaxState(this.ReceivedFaxStateEvent);
+            _ucpManager.ConnectedEvent += new Connected(_ucpManager_ConnectionEstablishedEvent);
+            _ucpManager.InitializedEvent += new Initialized(_ucpManager_ConnectionBrokenEvent);
+            _ucpManager.UcpManagerDisposedEvent += new UcpManager.UcpManagerDisposed(_ucpManager_UcpManagerDisposedEvent);
 
-            ServiceState = _ctrlThread.Authenticated;
+            ServiceState = _ucpManager.Authenticated;
         }
 
-        private void _ctrlThread_UcpManagerDisposedEvent(object sender, EventArgs e)
+        private void _ucpManager_UcpManagerDisposedEvent(object sender, EventArgs e)
         {
             Reset();
         }
@@ -206,7 +206,7 @@ namespace Cyteren.WinClient.Client
                     // change received?
                     if (toUpdate != this._serviceState)
                     {
-                        this.ReceiveServiceState(_ctrlThread.Authenticated);
+                        this.ReceiveServiceState(_ucpManager.Authenticated);
                     }
                 }  
             }
@@ -342,7 +342,7 @@ namespace Cyteren.WinClient.Client
 
             try
             {
-                List<string> result = (List<string>) _ctrlThread.GetPhoneIds();
+                List<string> result = (List<string>) _ucpManager.GetPhoneIds();
                 log.Info("RETURNING: " + ListToString<string>(result));
                 return result;
             }
@@ -359,7 +359,7 @@ namespace Cyteren.WinClient.Client
 
             try
             {
-                List<string> result = (List<string>) _ctrlThread.GetCallIds();
+                List<string> result = (List<string>) _ucpManager.GetCallIds();
                 log.Info("RETURNING: " + ListToString<string>(result));
                 return result;
             }
@@ -432,7 +432,7 @@ namespace Cyteren.WinClient.Client
 
             try
             {
-                IDictionary<string, Object> result = _ctrlThread.GetCallState(callId);
+                IDictionary<string, Object> result = _ucpManager.GetCallState(callId);
                 if (result == null)
                 {
                     result = new Dictionary<string, Object>();
@@ -458,7 +458,7 @@ namespace Cyteren.WinClient.Client
 
             try
             {
-                string result = _ctrlThread.PlaceCall(phoneNumber, phoneId, callId);
+                string result = _ucpManager.PlaceCall(phoneNumber, phoneId, callId);
                 this.CallId = result;
                 log.Info("RETURNING: " + result);
                 return result;
@@ -476,7 +476,7 @@ namespace Cyteren.WinClient.Client
                 log.Info("IN: HangupCall(callId=" + callId + ")");
 				CheckServiceState();
 
-                bool result = _ctrlThread.HangUpCall(callId);
+                bool result = _ucpManager.HangUpCall(callId);
                 log.Info("RETURNING: " + result.ToString());
                 return result;
             }
@@ -509,7 +509,7 @@ namespace Cyteren.WinClient.Client
 
             try
             {
-                string result = _ctrlThread.SendFax(faxNumber, faxId, textFile, pdfFile);
+                string result = _ucpManager.SendFax(faxNumber, faxId, textFile, pdfFile);
                 log.Info("RETURNING: " + result);
                 return result;
             }
@@ -526,7 +526,7 @@ namespace Cyteren.WinClient.Client
 
             try
             {
-                Dictionary<string, Object> result = (Dictionary<string, Object>)_ctrlThread.GetFaxState(faxId);
+                Dictionary<string, Object> result = (Dictionary<string, Object>)_ucpManager.GetFaxState(faxId);
                 IDictionary<string, Object> faxState = result;
 
 	            log.Info("RETURNING: " + DictionaryToString<string, Object>(faxState));
@@ -776,14 +776,14 @@ namespace Cyteren.WinClient.Client
             }
         }
 
-        private void _ctrlThread_ConnectionEstablishedEvent(object sender, EventArgs e)
+        private void _ucpManager_ConnectionEstablishedEvent(object sender, EventArgs e)
         {
-            ServiceState = _ctrlThread.Authenticated;
+            ServiceState = _ucpManager.Authenticated;
         }
 
-        private void _ctrlThread_ConnectionBrokenEvent(object sender, EventArgs e)
+        private void _ucpManager_ConnectionBrokenEvent(object sender, EventArgs e)
         {
-            ServiceState = _ctrlThread.Authenticated;
+            ServiceState = _ucpManager.Authenticated;
         }
 
         private void ReceivedFaxStateEvent(object sender, ReceivedFaxStateEventArgs e)
