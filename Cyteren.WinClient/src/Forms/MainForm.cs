@@ -281,27 +281,27 @@ namespace Cyteren.WinClient.Forms
                 string calledNr = e.CallState["calledNumber"].ToString();
                 string _calledName = e.CallState["calledName"].ToString();
 
-                StringBuilder calledNrStr = new StringBuilder("");
+                StringBuilder callerNrStr = new StringBuilder("");
                 // An empty caller number is shown as the unknown-number text and the caller name
                 // is dropped. Example: number "1234" with name "Sales" gives "1234 (Sales)", and
                 // the same number with an empty name gives "1234".
                 if (callerNr == string.Empty )
                 {
-                    calledNrStr.Append(Resources.Forms_MainForm_UnknownNumber);
+                    callerNrStr.Append(Resources.Forms_MainForm_UnknownNumber);
                 }
                 else
                 {
-                    calledNrStr.Append(callerNr);
+                    callerNrStr.Append(callerNr);
                     if (callerName != null && callerName.Length > 0)
                     {// Rufer-Name wird nach %s einsetzen an Rufer-ID angehängt
-                        calledNrStr.AppendFormat(" ({0})", callerName);
+                        callerNrStr.AppendFormat(" ({0})", callerName);
                     }
                 }
 
                 // The resource text receives a newline as {0}, the long time string as {1}, the
                 // caller text as {2} and the called number as {3}. The resource decides which of
                 // these appear.
-                string text = string.Format(Resources.Forms_MainForm_IncomingCall_Text, '\n', DateTime.Now.ToLongTimeString(), calledNrStr, calledNr);
+                string text = string.Format(Resources.Forms_MainForm_IncomingCall_Text, '\n', DateTime.Now.ToLongTimeString(), callerNrStr, calledNr);
                 
                 ShowBalloonTipCall(m_ToolTipShowMSecs, Resources.Forms_MainForm_IncomingCall_Title,
                                    text, ToolTipIcon.Info);
@@ -411,23 +411,23 @@ namespace Cyteren.WinClient.Forms
             string calledNr = e.CallState["calledNumber"].ToString();
             string _calledName = e.CallState["calledName"].ToString();
 
-            StringBuilder calledNrStr = new StringBuilder("");
+            StringBuilder callerNrStr = new StringBuilder("");
             if (callerNr == string.Empty)
             {
-                calledNrStr.Append(Resources.Forms_MainForm_UnknownNumber);
+                callerNrStr.Append(Resources.Forms_MainForm_UnknownNumber);
             }
             else
             {
-                calledNrStr.Append(callerNr);
+                callerNrStr.Append(callerNr);
                 if (callerName != null && callerName.Length > 0)
                 {// Rufer-Name wird nach %s einsetzen an Rufer-ID angehängt
-                    calledNrStr.AppendFormat(" ({0})", callerName);
+                    callerNrStr.AppendFormat(" ({0})", callerName);
                 }
             }
             if (m_AppSettings.UsrSettings.CallNotification)
             {
                 string text = string.Format(Resources.Forms_MainForm_IncomingCall_Text, '\n', 
-                                        DateTime.Now.ToLongTimeString(), calledNrStr, calledNr);
+                                        DateTime.Now.ToLongTimeString(), callerNrStr, calledNr);
                         ShowBalloonTipCall(m_ToolTipShowMSecs, Resources.Forms_MainForm_IncomingCall_Title,
                                 text, ToolTipIcon.Info);
             }
@@ -444,17 +444,17 @@ namespace Cyteren.WinClient.Forms
             string calledNr = e.CallState["calledNumber"].ToString();
             string _calledName = e.CallState["calledName"].ToString();
 
-            StringBuilder calledNrStr = new StringBuilder("");
+            StringBuilder callerNrStr = new StringBuilder("");
             if (callerNr == string.Empty)
             {
-                calledNrStr.Append(Resources.Forms_MainForm_UnknownNumber);
+                callerNrStr.Append(Resources.Forms_MainForm_UnknownNumber);
             }
             else
             {
-                calledNrStr.Append(callerNr);
+                callerNrStr.Append(callerNr);
                 if (callerName != null && callerName.Length > 0)
                 {// Rufer-Name wird nach %s einsetzen an Rufer-ID angehängt
-                    calledNrStr.AppendFormat(" ({0})", callerName);
+                    callerNrStr.AppendFormat(" ({0})", callerName);
                 }
             }
         }
