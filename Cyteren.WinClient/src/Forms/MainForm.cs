@@ -279,7 +279,7 @@ namespace Cyteren.WinClient.Forms
                 string callerNr = e.CallState["callerNumber"].ToString();
                 string callerName = e.CallState["callerName"].ToString();
                 string calledNr = e.CallState["calledNumber"].ToString();
-                string _calledName = e.CallState["calledName"].ToString();
+                string calledName = e.CallState["calledName"].ToString();
 
                 StringBuilder callerNrStr = new StringBuilder("");
                 // An empty caller number is shown as the unknown-number text and the caller name
@@ -409,7 +409,7 @@ namespace Cyteren.WinClient.Forms
             string callerNr = e.CallState["callerNumber"].ToString();
             string callerName = e.CallState["callerName"].ToString();
             string calledNr = e.CallState["calledNumber"].ToString();
-            string _calledName = e.CallState["calledName"].ToString();
+            string calledName = e.CallState["calledName"].ToString();
 
             StringBuilder callerNrStr = new StringBuilder("");
             if (callerNr == string.Empty)
@@ -442,7 +442,7 @@ namespace Cyteren.WinClient.Forms
             string callerNr = e.CallState["callerNumber"].ToString();
             string callerName = e.CallState["callerName"].ToString();
             string calledNr = e.CallState["calledNumber"].ToString();
-            string _calledName = e.CallState["calledName"].ToString();
+            string calledName = e.CallState["calledName"].ToString();
 
             StringBuilder callerNrStr = new StringBuilder("");
             if (callerNr == string.Empty)
