@@ -234,7 +234,7 @@ namespace Cyteren.WinClient.Forms
         }
 
         /// <summary>
-        /// The state is matched by comparing its string form with the enum name, so only exact
+        /// The state is matched by comparing its string form with the FaxState string, so only exact
         /// names match. Any other value shows nothing. A missing "state" key throws
         /// KeyNotFoundException. All fax notices use the incoming-call title and go through the
         /// FaxNotification switch.
@@ -242,27 +242,27 @@ namespace Cyteren.WinClient.Forms
         private void _ucpManager_ReceivedFaxStateEvent(object sender, ReceivedFaxStateEventArgs e)
         {
             Dictionary<string, object> faxState = e.FaxState;
-            if (faxState["state"].ToString() == FaxState.NoFile.ToString())
+            if (faxState["state"].ToString() == FaxState.NoFile)
             {
                 ShowBalloonTipFax(m_ToolTipShowMSecs, Resources.Forms_MainForm_IncomingCall_Title,
                                   Resources.FaxState_NoFile, ToolTipIcon.Error);
             }
-            if (faxState["state"].ToString() == FaxState.Failed.ToString())
+            if (faxState["state"].ToString() == FaxState.Failed)
             {
                 ShowBalloonTipFax(m_ToolTipShowMSecs, Resources.Forms_MainForm_IncomingCall_Title,
                                   Resources.FaxState_Failed, ToolTipIcon.Error);
             }
-            if (faxState["state"].ToString() == FaxState.Sent.ToString())
+            if (faxState["state"].ToString() == FaxState.Sent)
             {
                 ShowBalloonTipFax(m_ToolTipShowMSecs, Resources.Forms_MainForm_IncomingCall_Title,
                                   Resources.FaxState_Sent, ToolTipIcon.Info);
             }
-            if (faxState["state"].ToString() == FaxState.NoAnswer.ToString())
+            if (faxState["state"].ToString() == FaxState.NoAnswer)
             {
                 ShowBalloonTipFax(m_ToolTipShowMSecs, Resources.Forms_MainForm_IncomingCall_Title,
                                   Resources.FaxState_NoAnswer, ToolTipIcon.Error);
             }
-            if (faxState["state"].ToString() == FaxState.Busy.ToString())
+            if (faxState["state"].ToString() == FaxState.Busy)
             {
                 ShowBalloonTipFax(m_ToolTipShowMSecs, Resources.Forms_MainForm_IncomingCall_Title,
                                   Resources.FaxState_Busy, ToolTipIcon.Error);
@@ -274,7 +274,7 @@ namespace Cyteren.WinClient.Forms
             // Only the Offering state raises a balloon. CallNotification is checked here and again
             // inside ShowBalloonTipCall.
             if (m_AppSettings.UsrSettings.CallNotification &&
-                e.CallState["state"].ToString() == CallState.Offering.ToString())
+                e.CallState["state"].ToString() == CallState.Offering)
             {
                 string callerNr = e.CallState["callerNumber"].ToString();
                 string callerName = e.CallState["callerName"].ToString();

@@ -19,7 +19,7 @@ namespace Cyteren.WinClient.UcpImplementation
         #endregion
 
         #region Local data
-        private string state = FaxState.starting.ToString();
+        private string state = FaxState.starting;
         private string number;
         private string id;
         private string textFile;

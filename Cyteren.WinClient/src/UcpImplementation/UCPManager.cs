@@ -334,7 +334,7 @@ namespace Cyteren.WinClient.UcpImplementation
             {
                 // Ignore closes the form only once the fax has succeeded; otherwise it stays
                 // registered so later state updates still reach it.
-                if (fax.State == FaxState.succeed.ToString())
+                if (fax.State == FaxState.succeed)
                 {
                     UnregisterFax(fax);
                 }
@@ -420,7 +420,7 @@ namespace Cyteren.WinClient.UcpImplementation
             {
                 fax.Form = new FaxProgressForm(fax);
                 fax.Form.UserChoice += FaxForm_UserChoice;
-                fax.State = FaxState.starting.ToString();
+                fax.State = FaxState.starting;
                 fax.Form.ShowForm();
                 // The handler is attached only on the first try, so retries do not subscribe it
                 // twice.
@@ -429,7 +429,7 @@ namespace Cyteren.WinClient.UcpImplementation
             }
             else
             {
-                fax.State = FaxState.starting.ToString();
+                fax.State = FaxState.starting;
                 fax.Form.ShowForm();
 
                 try
@@ -484,7 +484,7 @@ namespace Cyteren.WinClient.UcpImplementation
 
         public void Fax_StateChanged(Fax fax, string oldState, string newState)
         {
-            if (newState == FaxState.succeed.ToString())
+            if (newState == FaxState.succeed)
             {
                 // A success that arrives while the progress form is hidden cleans up at once; a
                 // visible form leaves cleanup to the user's choice.
@@ -498,12 +498,12 @@ namespace Cyteren.WinClient.UcpImplementation
         public void Context_ReceivedFaxState(object sender, ReceivedFaxStateEventArgs e)
         {
             // Server state updates for faxes this client does not track are ignored.
-            string faxId = e.FaxState[FaxProperties.Id.ToString()].ToString();
+            string faxId = e.FaxState[FaxProperties.Id].ToString();
             Fax fax = RetrieveFax(faxId);
 
             if (fax != null)
             {
-                fax.State = e.FaxState[FaxProperties.State.ToString()].ToString();
+                fax.State = e.FaxState[FaxProperties.State].ToString();
             }
         }
 
