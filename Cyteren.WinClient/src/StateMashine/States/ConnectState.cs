@@ -40,8 +40,7 @@ namespace Cyteren.WinClient.StateMashine.States
             RegistryEditor.WinClientAutostart(SessionSettings.AutoStartFolder);
             SessionSettings.GetPassword();
 
-            var szTrace = string.Format("current State {0}", Current.ToString());
-            log.Info(szTrace);
+            log.Info(string.Format("current State {0}", Current.ToString()));
 
             try
             {

@@ -24,8 +24,7 @@ namespace Cyteren.WinClient.StateMashine.States
 			StoppXmppXmlRpcServer(context);
 			StoppXmppXmlRpcClient(context);
 			CloseXmppConnection(context);
-			string message = "current State " + Current;
-			log.Info(message);
+			log.Info("current State " + Current);
 			context.State = new InitState(context);
 		}
 

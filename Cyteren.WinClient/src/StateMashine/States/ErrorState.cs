@@ -15,8 +15,7 @@ namespace Cyteren.WinClient.StateMashine.States
                 error = Errors.Unknown;
             }
 
-            var text = string.Format("current State {0}", Current.ToString());
-            log.Info(text);
+            log.Info(string.Format("current State {0}", Current.ToString()));
 
             context.OnError(error);
             if (context.AutoReconnect && !context.FirstStart)

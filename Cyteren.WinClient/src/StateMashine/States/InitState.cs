@@ -12,8 +12,7 @@ namespace Cyteren.WinClient.StateMashine.States
 
         public InitState(Context context)
         {
-            string message = String.Format("current State {0}", Current);
-            log.Info(message);
+            log.Info(String.Format("current State {0}", Current));
             // The state is replaced while still inside this constructor, so InitState never
             // remains the current state.
             context.State = new InitializedState(context);

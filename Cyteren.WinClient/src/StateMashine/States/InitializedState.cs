@@ -14,8 +14,7 @@ namespace Cyteren.WinClient.StateMashine.States
         /// </summary>
         public InitializedState(Context context)
         {
-            string message = String.Format("current State {0}", Current);
-            log.Info(message);
+            log.Info(String.Format("current State {0}", Current));
                 context.OnInitialized();
         }
 

@@ -19,9 +19,7 @@ namespace Cyteren.WinClient.StateMashine.States
             // connected.
             if (context.State.Current != ClientState.Connect && context.State.Current != ClientState.Connected)
             {
-                string message =
-                    string.Format("current State {0}", Current.ToString());
-                log.Info(message);
+                log.Info(string.Format("current State {0}", Current.ToString()));
                 Thread.Sleep(10000);
                 context.State = new ConnectState(context);
             }
