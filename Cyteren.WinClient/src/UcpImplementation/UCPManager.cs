@@ -301,9 +301,8 @@ namespace Cyteren.WinClient.UcpImplementation
             // The flag marks this fax for the new thread, which picks it up through
             // RetrieveStartingFax because the thread start takes no argument.
             fax.Starting = true;
-            var t = new ThreadStart(StartFaxProgress);
-            var t2 = new Thread(t);
-            t2.Start();
+            var thread = new Thread(new ThreadStart(StartFaxProgress));
+            thread.Start();
         }
 
         /// <summary>
