@@ -448,12 +448,12 @@ namespace Cyteren.WinClient.UcpImplementation
             {
                 // Files go to the transport JID tagged with the fax id, which links them to the
                 // fax request on the server.
-                var faxJ =
+                var faxJid =
                     new JID(TransportJid.User, TransportJid.Server, TransportJid.Resource);
 
                 if (!string.IsNullOrEmpty(fax.TextFile))
                 {
-                    if (XmppClient.SendFile(fax.TextFile, faxJ, fax.Id))
+                    if (XmppClient.SendFile(fax.TextFile, faxJid, fax.Id))
                     {
                         log.Debug("File " + fax.TextFile + " successfully sent");
                     }
@@ -468,7 +468,7 @@ namespace Cyteren.WinClient.UcpImplementation
                 // text upload skips the PDF.
                 if (success)
                 {
-                    if (XmppClient.SendFile(fax.PdfFile, faxJ, fax.Id))
+                    if (XmppClient.SendFile(fax.PdfFile, faxJid, fax.Id))
                     {
                         log.Debug("File " + fax.PdfFile + " successfully sent");
                     }
