@@ -44,7 +44,7 @@ namespace Cyteren.WinClient.Settings
                 // is found, it ends with "-".
                 Resource = "CYTEREN_WinClient" + "-" + GetMac(); 
                 Port = _settings.SrvSettings.ServerPort;
-                Security = SetSecurity();
+                Security = GetSecurity();
                 CallNotification = _settings.UsrSettings.CallNotification;
                 FaxNotification = _settings.UsrSettings.FaxNotification;
                 AutoLogin = _settings.SrvSettings.AutoConnect;
@@ -93,7 +93,7 @@ namespace Cyteren.WinClient.Settings
         }
 
 
-        private static ServerSecurity SetSecurity()
+        private static ServerSecurity GetSecurity()
         {
             string enc = _settings.SrvSettings.EncryptMode.ToString();
             // Any encryption mode other than "None" is treated as SSL.
