@@ -19,7 +19,7 @@ namespace Cyteren.WinClient.Forms
         private readonly Fax _fax;
         private readonly Label _state = new Label();
         private readonly Button _retry = new Button { Text = "Retry", Enabled = false };
-        private readonly ManualResetEvent _created = new ManualResetEvent(false);
+        private readonly ManualResetEvent _shown = new ManualResetEvent(false);
         private Thread _thread;
 
         public event EventHandler UserChoice;
@@ -54,7 +54,7 @@ namespace Cyteren.WinClient.Forms
             Controls.AddRange(new Control[] { _state, _retry, cancel, ignore });
             // Shown, not HandleCreated: Mono raises HandleCreated before the form knows its thread,
             // and until then Invoke runs on the caller's thread (a Hide there hangs Mono's X11 driver).
-            Shown += delegate { _created.Set(); };
+            Shown += delegate { _shown.Set(); };
             FormClosing += delegate(object sender, FormClosingEventArgs e)
             {
                 // The window's close box counts as Ignore; only CloseForm ends the form.
@@ -81,7 +81,7 @@ namespace Cyteren.WinClient.Forms
                 _thread.IsBackground = true;
                 _thread.SetApartmentState(ApartmentState.STA);
                 _thread.Start();
-                _created.WaitOne();
+                _shown.WaitOne();
             }
             Invoke((MethodInvoker)delegate
             {
