@@ -527,10 +527,9 @@ namespace Cyteren.WinClient.Client
             try
             {
                 Dictionary<string, Object> result = (Dictionary<string, Object>)_ucpManager.GetFaxState(faxId);
-                IDictionary<string, Object> faxState = result;
 
-	            log.Info("RETURNING: " + DictionaryToString<string, Object>(faxState));
-	            return faxState;
+	            log.Info("RETURNING: " + DictionaryToString<string, Object>(result));
+	            return result;
             }
             catch (UciOutOfServiceException e)
             {
