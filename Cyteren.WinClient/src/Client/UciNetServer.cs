@@ -277,10 +277,10 @@ namespace Cyteren.WinClient.Client
                     String uri = RemotingServices.GetObjectUri((MarshalByRefObject)client);
                     log.DebugFormat("IN: KeepAlive({0})", uri);
 
-                    MarshalByRefObject _client;
+                    MarshalByRefObject attached;
                     lock (this._clients)
                     {
-                        if (this._clients.TryGetValue(uri, out _client) && (object)_client == client)
+                        if (this._clients.TryGetValue(uri, out attached) && (object)attached == client)
                         {
                             result = true; // success
                         }
