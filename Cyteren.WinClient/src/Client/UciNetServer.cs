@@ -280,7 +280,7 @@ namespace Cyteren.WinClient.Client
                     MarshalByRefObject attached;
                     lock (this._clients)
                     {
-                        if (this._clients.TryGetValue(uri, out attached) && (object)attached == client)
+                        if (this._clients.TryGetValue(uri, out attached) && attached == client)
                         {
                             result = true; // success
                         }
