@@ -80,7 +80,7 @@ namespace Cyteren.WinClient.Client
                     if (_clientIpcChannel != null)
                     {
                         RemotingConfiguration.RegisterWellKnownServiceType(typeof(UciNetServer), UciServerConstants.IpcObjectName, WellKnownObjectMode.Singleton);
-                        log.Info("UCI Server Client Channel initialized");;
+                        log.Info("UCI Server Client Channel initialized");
                         return true;
                     }
                     log.Error("UCI Server Client Channel not initialized");
