@@ -122,6 +122,9 @@ namespace Crm.Tests
                 popup.showSimpleMessage("", new[] { "" }, new[] { "" }, new[] { "" });
                 popup.Hide();
                 popup.showSimpleMessage("089333444", new[] { "a", "b" }, new[] { "", "" }, new[] { "", "" });
+                // Show returns before the window manager has placed the pop-up: first it stands where showWindowAtPosition put it
+                Rectangle area = Screen.PrimaryScreen.WorkingArea;
+                Settle(() => popup.PointToScreen(Point.Empty) == new Point(area.Width - popup.Width - popup.positionXModifier, area.Height - popup.Height - popup.positionYModifier));
                 Size size = popup.Size;
                 Point edge = rightEdge ? new Point(size.Width - 2, size.Height / 2) : new Point(size.Width / 2, size.Height - 2);
                 Raise(popup, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, edge.X, edge.Y, 0));
